@@ -10,7 +10,6 @@ using System.ServiceModel;
 
 using Microsoft.Win32;
 
-using Sanako.Licensing;
 
 using CMCCommon;
 
@@ -27,7 +26,6 @@ using StudentApplication.Forms;
 using StudentApplication.Class;
 using BitmapBmpLibraryControl;
 using CMCCommon;
-using PhoneInterpreting.Common;
 
 
 namespace StudentApplication

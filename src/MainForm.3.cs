@@ -4,7 +4,6 @@ using System.Data;
 using System.Text;
 using System.Windows.Forms;
 using System.Threading;
-using STMCommon;
 using System.Globalization;
 using System.ServiceModel;
 using PlayerControl;

@@ -12,16 +12,8 @@ using System.Globalization;
 
 using Logger;
 
-using GUIMsg;
 using StudentApplication.Class;
-using StudentApplication.Provider;
-using STMCommon.Features;
-using SocketManager;
 using StudentApplication.Forms;
-using StudentApplication.Provider.Messages;
-using StudentApplication.Provider.SessionManager;
-using StudentApplication.Util;
-using TTSEngines.TTSSettings;
 using CMCCommon;
 
 namespace StudentApplication
@@ -34,16 +26,6 @@ namespace StudentApplication
 //***********************************************************
 
 	#region NESTED
-		enum playerActionType
-		{
-			/// <summary>
-			/// Each value is a single bit.
-			/// </summary>
-			stop	= 0x0001,
-			play	= 0x0002,
-			speak	= 0x0004,
-			record	= 0x0008
-		}
         
 		#endregion NESTED
 
@@ -835,11 +817,6 @@ namespace StudentApplication
 			return IsVoicePresent(VoiceVType.Nuance);
 		}
 
-		enum VoiceVType
-		{
-			Ivona = 0,
-			Nuance = 1
-		}
 		private bool IsVoicePresent(VoiceVType vtype)
 		{
 			Microsoft.Win32.RegistryKey setup = Microsoft.Win32.Registry.LocalMachine.OpenSubKey((String)CMCCommon.CMCCommonDefs.GetBrandRegistryRoot() + @"\Voices\Setup", false);

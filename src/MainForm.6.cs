@@ -11,14 +11,9 @@ using System.Net.Sockets;
 using System.Management;
 using Microsoft.Win32;
 
-using LicHelper;
-using CMC.Globalisation;
 using NCommon;
-using Communications;
 using StudentApplication.Forms;
-using StudentApplication.Controllers.FileUpgrade;
 using BitmapBmpLibraryControl;
-using TTSSettings;
 using System.Linq;
 
 namespace StudentApplication {

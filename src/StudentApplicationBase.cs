@@ -18,6 +18,9 @@ namespace StudentApplication
         /// </summary>
         private string[] initialArguments;
 
+        // Hides the inherited Log property, so Log.LogInformation(...) binds to the logger.
+        private static new readonly Log Log = null;
+
 
         public StudentApplicationBase(string[] args)
         {

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace StudentApplication.Forms
+{
+    public class LockNotificationForm : Form
+    {
+    }
+}

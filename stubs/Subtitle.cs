@@ -1,0 +1,150 @@
+// Stand-in for the maker's subtitle editor: a window with a grid of timed lines (start, duration, text) the user edits and saves.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.Windows.Forms;
+using NCommon;
+
+namespace Subtitle
+{
+    public delegate void AnnotationsUpdatedHandler();
+    public delegate void AnnotationListCompleteHandler(List<IPlayerAnnotation> list);
+    public delegate void SubtitlesReadyHandler(List<IPlayerAnnotation> a);
+    public delegate void ClientDisposedHandler();
+
+    public interface PlayerInterface
+    {
+        void SetSubtitleAnnotations(List<IPlayerAnnotation> a);
+        void QuerySubtitleAnnotations();
+        void PlayerPlay(long startPosition);
+        void PlayerStop();
+        event AnnotationsUpdatedHandler OnAnnotationsUpdated;
+        event AnnotationListCompleteHandler OnAnnotationListComplete;
+    }
+
+    public class Client
+    {
+        private readonly PlayerInterface player;
+        private readonly Form view = new Form();
+        private readonly DataGridView grid = new DataGridView();
+        private bool loading;
+
+        public event SubtitlesReadyHandler m_eSubtitlesReady;
+        public event ClientDisposedHandler m_eDisposed;
+
+        public Client(PlayerInterface player, Point location, string language)
+        {
+            this.player = player;
+            view.Text = "Subtitles";
+            view.StartPosition = FormStartPosition.Manual;
+            view.Location = location;
+            view.Size = new Size(520, 360);
+            grid.Dock = DockStyle.Fill;
+            grid.AllowUserToAddRows = true;
+            grid.AllowUserToDeleteRows = true;
+            grid.Columns.Add("start", "Start (ms)");
+            grid.Columns.Add("duration", "Duration (ms)");
+            grid.Columns.Add("text", "Text");
+            grid.Columns[2].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
+            grid.CellValueChanged += (s, e) => markChanged();
+            grid.UserDeletedRow += (s, e) => markChanged();
+            FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 32 };
+            addButton(buttons, "Play", () => player?.PlayerPlay(selectedStart()));
+            addButton(buttons, "Stop", () => player?.PlayerStop());
+            addButton(buttons, "Save", () => Save());
+            view.Controls.Add(grid);
+            view.Controls.Add(buttons);
+            view.FormClosed += (s, e) => m_eDisposed?.Invoke();
+            Culture = language;
+            if (player != null)
+            {
+                player.OnAnnotationListComplete += annotationListComplete;
+                view.FormClosed += (s, e) => player.OnAnnotationListComplete -= annotationListComplete;
+            }
+            view.Show();
+            player?.QuerySubtitleAnnotations();
+        }
+
+        public Form View => view;
+
+        public bool HasChanged { get; private set; }
+
+        public string Culture { set; private get; }
+
+        /// <summary>The lines of the grid as subtitle annotations (rows without a valid start are skipped).</summary>
+        public List<IPlayerAnnotation> GetLines()
+        {
+            List<IPlayerAnnotation> lines = new List<IPlayerAnnotation>();
+            foreach (DataGridViewRow row in grid.Rows)
+            {
+                if (row.IsNewRow || !long.TryParse(Convert.ToString(row.Cells[0].Value), NumberStyles.Integer, CultureInfo.InvariantCulture, out long start))
+                {
+                    continue;
+                }
+                long.TryParse(Convert.ToString(row.Cells[1].Value), NumberStyles.Integer, CultureInfo.InvariantCulture, out long duration);
+                lines.Add(new PlayerAnnotation(TAnnotationType.Subtitle, start, duration, Convert.ToString(row.Cells[2].Value) ?? ""));
+            }
+            lines.Sort((a, b) => a.Position.CompareTo(b.Position));
+            return lines;
+        }
+
+        public void Save()
+        {
+            List<IPlayerAnnotation> lines = GetLines();
+            HasChanged = false;
+            m_eSubtitlesReady?.Invoke(lines);
+        }
+
+        private void annotationListComplete(List<IPlayerAnnotation> list)
+        {
+            if (view.IsDisposed)
+            {
+                return;
+            }
+            if (view.InvokeRequired)
+            {
+                view.BeginInvoke(new Action(() => annotationListComplete(list)));
+                return;
+            }
+            loading = true;
+            try
+            {
+                grid.Rows.Clear();
+                foreach (IPlayerAnnotation a in list ?? new List<IPlayerAnnotation>())
+                {
+                    if (a != null && (a.Type == TAnnotationType.Subtitle || a.Type == TAnnotationType.ReadingAid))
+                    {
+                        grid.Rows.Add(a.Position.ToString(CultureInfo.InvariantCulture), a.Duration.ToString(CultureInfo.InvariantCulture), a.Data);
+                    }
+                }
+            }
+            finally
+            {
+                loading = false;
+            }
+            HasChanged = false;
+        }
+
+        private long selectedStart()
+        {
+            DataGridViewRow row = grid.CurrentRow;
+            return row != null && long.TryParse(Convert.ToString(row.Cells[0].Value), out long start) ? start : 0;
+        }
+
+        private void markChanged()
+        {
+            if (!loading)
+            {
+                HasChanged = true;
+            }
+        }
+
+        private static void addButton(Panel panel, string text, Action click)
+        {
+            Button button = new Button { Text = text, Width = 70 };
+            button.Click += (s, e) => click();
+            panel.Controls.Add(button);
+        }
+    }
+}
