@@ -271,10 +271,10 @@ namespace StudentApplication
             playerUI.EventPlayer += playerUI_EventPlayer;
             volumebar1 = new Volumebar();
             volumebar1.Location = new Point(185, 235);
-            volumebar1.Size = new Size(150, 30);
+            volumebar1.Size = new Size(105, 30);
             ButtonAreaControl1 = new ButtonArea();
-            ButtonAreaControl1.Location = new Point(338, 235);
-            ButtonAreaControl1.Size = new Size(104, 30);
+            ButtonAreaControl1.Location = new Point(292, 235);
+            ButtonAreaControl1.Size = new Size(150, 30);
             Controls.Add(playerUI);
             Controls.Add(volumebar1);
             Controls.Add(ButtonAreaControl1);
@@ -354,6 +354,9 @@ namespace StudentApplication
             fileLabel.Text = rm.GetString("menuFile");
             toolsLabel.Text = rm.GetString("menuTools");
             helpLabel.Text = rm.GetString("menuHelp");
+            // The texts changed the label widths: move the labels along the chain again.
+            toolsLabel.Location = new Point(fileLabel.Right, fileLabel.Top);
+            helpLabel.Location = new Point(toolsLabel.Right, fileLabel.Top);
             menuItem1.Text = rm.GetString("menuNew");
             menuItem2.Text = rm.GetString("menuOpen");
             menuItem25.Text = rm.GetString("menuOpenStream");

@@ -304,6 +304,7 @@ namespace StudentApplication
                         Connect(window.ServerName);
                 }
             };
+            frmQueryWindow.StartPosition = FormStartPosition.CenterScreen;
             frmQueryWindow.Show(this);
         }
 

@@ -64,7 +64,7 @@ namespace BitmapBmpLibraryControl
             switch (b)
             {
                 case BitmapLibrary.StartupLogo: return Blank(400, 250);
-                case BitmapLibrary.TitleLogo: return Blank(160, 32);
+                case BitmapLibrary.TitleLogo: return Blank(100, 24);
                 default: return Blank(16, 16);
             }
         }
