@@ -219,7 +219,7 @@ namespace StudentApplication
         {
             initialArguments = args ?? new string[0];
             uiData = new UserInterfaceData();
-            readCommandLine();
+            readCommandLine(Environment.GetCommandLineArgs());
             rm = new ResourceManager("StudentApplication.Strings", typeof(MainForm).Assembly);
             styleGuide = new StyleGuide();
             InitializeComponent();
@@ -230,10 +230,10 @@ namespace StudentApplication
         /// Applies the switches of fixedArgumentTable: /LOG, /POSTFIX=x, /UI, /CONNECTIONID=x and
         /// /PRODUCT=1200|TUTORPLAYER|LITE. No /PRODUCT switch is the networked classroom student.
         /// </summary>
-        private void readCommandLine()
+        private void readCommandLine(string[] commandLine)
         {
             MainParameters mainParameters = new MainParameters();
-            foreach (string arg in Environment.GetCommandLineArgs().Skip(1))
+            foreach (string arg in commandLine.Skip(1))
             {
                 switch (fixedArgument(arg))
                 {
@@ -265,16 +265,17 @@ namespace StudentApplication
         /// </summary>
         private void initPlayerControls()
         {
+            ClientSize = new Size(panelWindowTitle.Width, 285);
             playerUI = new PlayerUI();
-            playerUI.Location = new Point(30, 36);
-            playerUI.Size = new Size(410, 192);
+            playerUI.Location = new Point(10, 36);
+            playerUI.Size = new Size(535, 192);
             playerUI.EventPlayer += playerUI_EventPlayer;
             volumebar1 = new Volumebar();
-            volumebar1.Location = new Point(185, 235);
-            volumebar1.Size = new Size(105, 30);
+            volumebar1.Location = new Point(190, 240);
+            volumebar1.Size = new Size(180, 30);
             ButtonAreaControl1 = new ButtonArea();
-            ButtonAreaControl1.Location = new Point(292, 235);
-            ButtonAreaControl1.Size = new Size(150, 30);
+            ButtonAreaControl1.Location = new Point(390, 240);
+            ButtonAreaControl1.Size = new Size(155, 30);
             Controls.Add(playerUI);
             Controls.Add(volumebar1);
             Controls.Add(ButtonAreaControl1);

@@ -305,7 +305,7 @@ namespace StudentApplication
                 }
             };
             frmQueryWindow.StartPosition = FormStartPosition.CenterScreen;
-            frmQueryWindow.Show(this);
+            BeginInvoke(new MethodInvoker(() => frmQueryWindow?.Show(this)));
         }
 
         private bool liteConnectionQueryWindowShow(ref string server)

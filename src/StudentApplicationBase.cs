@@ -50,7 +50,7 @@ namespace StudentApplication
                         Debugger.Launch();
                     }
                 }
-                else if (arg.ToLower() == "/tutorplayer" || arg.StartsWith("/") || arg.StartsWith("-"))
+                else if (arg.ToLower() == "/tutorplayer" || (arg.StartsWith("/") && !File.Exists(arg)) || arg.StartsWith("-"))
                 {
                     // Do nothing, these arguments are for consumption by Tutor
                 }
@@ -113,17 +113,18 @@ namespace StudentApplication
                         }
                     }
 
-                    // Non-flag arguments are joined with a space after each. That rebuilds a path
-                    // passed unquoted in pieces, e.g. C:\My and File.x give "C:\My File.x ".
+                    // Non-flag arguments (an existing absolute path is not a flag) are joined with a
+                    // space between them. That rebuilds a path passed unquoted in pieces, e.g. C:\My
+                    // and File.x give "C:\My File.x".
                     foreach (string arg in e.CommandLine)
                     {
-                        if (!arg.StartsWith("/") && !arg.StartsWith("-"))
+                        if ((!arg.StartsWith("/") || File.Exists(arg)) && !arg.StartsWith("-"))
                         {
                             nonFlaggedArgsSB.Append(arg);
                             nonFlaggedArgsSB.Append(" ");
                         }
                     }
-                    string commandLine = nonFlaggedArgsSB.ToString();
+                    string commandLine = nonFlaggedArgsSB.ToString().TrimEnd();
 
                     Log.LogInformation("StudentApplicationBase", "Commandline args=\"" + commandLine + "\"");
 

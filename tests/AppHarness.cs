@@ -16,9 +16,11 @@ namespace StudentApplication.Tests
     {
         private const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
+        public static StudentApplicationBase App;
+
         public static MainForm Create(params string[] args)
         {
-            var app = new StudentApplicationBase(args);
+            var app = App = new StudentApplicationBase(args);
             typeof(StudentApplicationBase).GetMethod("OnCreateMainForm", Any).Invoke(app, null);
             var form = (MainForm)typeof(Microsoft.VisualBasic.ApplicationServices.WindowsFormsApplicationBase)
                 .GetProperty("MainForm", Any).GetValue(app);
