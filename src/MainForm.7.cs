@@ -152,6 +152,7 @@ namespace StudentApplication
         private bool m_CollectedPronounce;
         private bool m_CollectedScreen;
         private bool m_MultipleFilesToCollect;
+        private Queue<string> m_FilesToCollect = new Queue<string>();
         private int m_iScreenTransferWindowHandle;
         private string aboutLicenseText = "";
         private bool exitApproved;

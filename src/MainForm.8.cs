@@ -703,9 +703,8 @@ namespace StudentApplication
                     setStatusConnectedDisconnected();
                     break;
                 case UserInterfaceEvent.CollectRequest:
-                    m_FileCollectPathName = e.Line;
+                    m_FilesToCollect = new Queue<string>(e.Line.Split('|'));
                     m_CollectType = CollectType.Player;
-                    m_MultipleFilesToCollect = false;
                     BeginCollect();
                     break;
                 case UserInterfaceEvent.ExerciseFile:
@@ -752,6 +751,7 @@ namespace StudentApplication
             }
             else
             {
+                Invoke(new MethodInvoker(timerTest.Stop));
                 screenTransferScreenRemove();
             }
         }
@@ -787,8 +787,8 @@ namespace StudentApplication
         }
 
         /// <summary>
-        /// Saves the recording to a temporary file and copies it to the path the tutor asked for
-        /// on a worker thread (threadCollectCopy).
+        /// Saves the recording to a temporary file and copies it to the next path the tutor asked
+        /// for on a worker thread (threadCollectCopy), which starts the next one while any are left.
         /// </summary>
         private void BeginCollect()
         {
@@ -797,7 +797,8 @@ namespace StudentApplication
                 BeginInvoke(new MethodInvoker(BeginCollect));
                 return;
             }
-            m_MultipleFilesToCollect = false;
+            m_FileCollectPathName = m_FilesToCollect.Dequeue();
+            m_MultipleFilesToCollect = m_FilesToCollect.Count > 0;
             m_FileTransferTempSave = Path.Combine(Path.GetTempPath(), "Collect_" + Path.GetRandomFileName() + ".wav");
             uiData.SavingEndAction = UserInterfaceData.SaveEndActionType.Collect;
             cApi.SetStmProperty(StateManagerApi.StmProperty.PlayerCollectStatus, (int)CollectState.Saving);

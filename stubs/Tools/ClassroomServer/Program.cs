@@ -22,7 +22,7 @@ namespace ClassroomServer
             "personaldata cancel       withdraw that request",
             "screen start              start viewing the tutor's screen",
             "screen stop               stop viewing it",
-            "collect <path>            collect the student's file",
+            "collect <path>[|<path>]   collect the student's recording to each path",
             "exercise <file>           open an exercise file",
             "instructions <file>       show an instructions file",
             "update <src> <dst>        deliver an update package",
