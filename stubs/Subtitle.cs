@@ -28,7 +28,7 @@ namespace Subtitle
         private readonly PlayerInterface player;
         private readonly Form view = new Form();
         private readonly DataGridView grid = new DataGridView();
-        private bool loading;
+        private string savedLines = "";
 
         public event SubtitlesReadyHandler m_eSubtitlesReady;
         public event ClientDisposedHandler m_eDisposed;
@@ -47,8 +47,6 @@ namespace Subtitle
             grid.Columns.Add("duration", "Duration (ms)");
             grid.Columns.Add("text", "Text");
             grid.Columns[2].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
-            grid.CellValueChanged += (s, e) => markChanged();
-            grid.UserDeletedRow += (s, e) => markChanged();
             FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 32 };
             addButton(buttons, "Play", () => player?.PlayerPlay(selectedStart()));
             addButton(buttons, "Stop", () => player?.PlayerStop());
@@ -68,9 +66,23 @@ namespace Subtitle
 
         public Form View => view;
 
-        public bool HasChanged { get; private set; }
+        /// <summary>The lines differ from those loaded or last saved.</summary>
+        public bool HasChanged => describe(GetLines()) != savedLines;
 
-        public string Culture { set; private get; }
+        /// <summary>A right-to-left language mirrors the window.</summary>
+        public string Culture
+        {
+            set
+            {
+                try
+                {
+                    view.RightToLeft = CultureInfo.GetCultureInfo(value ?? "").TextInfo.IsRightToLeft ? RightToLeft.Yes : RightToLeft.No;
+                }
+                catch (CultureNotFoundException)
+                {
+                }
+            }
+        }
 
         /// <summary>The lines of the grid as subtitle annotations (rows without a valid start are skipped).</summary>
         public List<IPlayerAnnotation> GetLines()
@@ -92,8 +104,8 @@ namespace Subtitle
         public void Save()
         {
             List<IPlayerAnnotation> lines = GetLines();
-            HasChanged = false;
             m_eSubtitlesReady?.Invoke(lines);
+            savedLines = describe(lines);
         }
 
         private void annotationListComplete(List<IPlayerAnnotation> list)
@@ -107,23 +119,15 @@ namespace Subtitle
                 view.BeginInvoke(new Action(() => annotationListComplete(list)));
                 return;
             }
-            loading = true;
-            try
+            grid.Rows.Clear();
+            foreach (IPlayerAnnotation a in list ?? new List<IPlayerAnnotation>())
             {
-                grid.Rows.Clear();
-                foreach (IPlayerAnnotation a in list ?? new List<IPlayerAnnotation>())
+                if (a != null && (a.Type == TAnnotationType.Subtitle || a.Type == TAnnotationType.ReadingAid))
                 {
-                    if (a != null && (a.Type == TAnnotationType.Subtitle || a.Type == TAnnotationType.ReadingAid))
-                    {
-                        grid.Rows.Add(a.Position.ToString(CultureInfo.InvariantCulture), a.Duration.ToString(CultureInfo.InvariantCulture), a.Data);
-                    }
+                    grid.Rows.Add(a.Position.ToString(CultureInfo.InvariantCulture), a.Duration.ToString(CultureInfo.InvariantCulture), a.Data);
                 }
             }
-            finally
-            {
-                loading = false;
-            }
-            HasChanged = false;
+            savedLines = describe(GetLines());
         }
 
         private long selectedStart()
@@ -132,12 +136,9 @@ namespace Subtitle
             return row != null && long.TryParse(Convert.ToString(row.Cells[0].Value), out long start) ? start : 0;
         }
 
-        private void markChanged()
+        private static string describe(List<IPlayerAnnotation> lines)
         {
-            if (!loading)
-            {
-                HasChanged = true;
-            }
+            return string.Join("\n", lines);
         }
 
         private static void addButton(Panel panel, string text, Action click)
