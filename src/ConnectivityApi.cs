@@ -367,6 +367,24 @@ namespace StudentApplication
 
         #region mixer
 
+        /// <summary>
+        /// Reports the mixer's state: the master volume and the microphone, line in and stereo mix
+        /// levels as int 0..65535, the balance as long (the mixer has none: centre 0), side tone
+        /// and mute as bool.
+        /// </summary>
+        public void GetMixerValues(ApiCallback volume, ApiCallback balance, ApiCallback sideTone, ApiCallback mute,
+            ApiCallback microphone, ApiCallback lineIn, ApiCallback stereoMix)
+        {
+            Func<MixerControl.StudyAudioDevice, object> level = d => (int)(mixer.GetVolume(d) * 65535);
+            volume(level(MixerControl.StudyAudioDevice.StudentIn));
+            balance(0L);
+            sideTone(mixer.Sidetone);
+            mute(mixer.Mute);
+            microphone(level(MixerControl.StudyAudioDevice.Microphone));
+            lineIn(level(MixerControl.StudyAudioDevice.LineIn));
+            stereoMix(level(MixerControl.StudyAudioDevice.StereoMix));
+        }
+
         public void SelectRecordingSource(MixerControl.StudyAudioDevice device)
         {
             if (mixer == null || !mixer.SelectRecordingSource(device))

@@ -974,6 +974,7 @@ namespace StudentApplication
 			{
 				PersonalDataWindow frmPersonaldata = new PersonalDataWindow(styleGuide, bmpLibrary, message);
 				frmPersonaldata.Owner = this;
+				frmPersonaldataList.Add((int)message.Type, frmPersonaldata);
 				loadPopUpWindowTexts(PopUpWindowTypes.PersonalData, frmPersonaldata);
 				frmPersonaldata.Closed += new System.EventHandler(frmPersonaldata_Closed);
 				frmPersonaldata.EventButton += new PersonalDataWindowEventHandler(frmPersonaldata_EventButton);

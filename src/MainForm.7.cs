@@ -294,6 +294,8 @@ namespace StudentApplication
             loadNotifyIconText();
             loadFilesWatchers();
             initializePlayer();
+            updateMixerView();
+            uiData.AudioGraphShowing = readAudioGraphState();
             SetMFFAssociation();
             SetSTXTAssociation();
             windowsNamerThread = new Thread(WindowsNamerThread);

@@ -432,7 +432,7 @@ namespace StudentApplication
                 updatePlayerTexts(type == PlayerControl.ControlType.Speak ? playerControlType.Speak : playerControlType.Record);
                 return;
             }
-            playerUI.SetCommand((PlayerControl.CommandType)46, type.ToString());
+            playerUI.SetCommand(PlayerControl.CommandType.RecordSource, type);
         }
 
         private void playerStartCallback(object returnValue)
@@ -643,6 +643,16 @@ namespace StudentApplication
             }
         }
 
+        /// <summary>
+        /// Shows the mixer's state in the volume bar and the player control (and the admin
+        /// settings window); the mixer is read at start and after each verification.
+        /// </summary>
+        private void updateMixerView()
+        {
+            cApi.GetMixerValues(updateVolumeCallback, updateBalanceCallback, updateSideToneCallback, updateVolumeMuteCallback,
+                updateRecMicrophoneCallback, updateRecLineInCallback, updateRecStereoMixCallback);
+        }
+
         private void audioVerifyAudioDevicesCallback(object returnValue)
         {
             if (InvokeRequired)
@@ -650,6 +660,7 @@ namespace StudentApplication
                 BeginInvoke(new FunctionCallback(audioVerifyAudioDevicesCallback), returnValue);
                 return;
             }
+            updateMixerView();
             if ((TError)returnValue == TError.SUCCESS)
             {
                 Logger.LoggerClient.Log.LogInformation("Student_main", "Audio devices verified.");

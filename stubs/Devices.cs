@@ -34,7 +34,6 @@ namespace MixerControl
     public class Mixer
     {
         private readonly Dictionary<StudyAudioDevice, double> volumes = new Dictionary<StudyAudioDevice, double>();
-        private bool mute;
         private bool sidetone;
 
         public event EventHandler<VolumeChangedEventArgs> VolumeChanged;
@@ -77,18 +76,7 @@ namespace MixerControl
             VolumeChanged?.Invoke(this, new VolumeChangedEventArgs(d, v));
         }
 
-        public bool Mute
-        {
-            get { return mute; }
-            set
-            {
-                if (mute != value)
-                {
-                    mute = value;
-                    AudioDeviceEvent?.Invoke(this, EventArgs.Empty);
-                }
-            }
-        }
+        public bool Mute { get; set; }
 
         public bool Sidetone
         {
@@ -109,11 +97,7 @@ namespace MixerControl
             {
                 return false;
             }
-            if (RecordingSource != d)
-            {
-                RecordingSource = d;
-                AudioDeviceEvent?.Invoke(this, EventArgs.Empty);
-            }
+            RecordingSource = d;
             return true;
         }
     }

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 
 namespace PlayerControl
 {
-    public enum CommandType { Instruction, Subtitle, Balance, cmdVocabularyExerciseEnabled, cmdExerciseEnabled, instructionsWindowShow }
+    public enum CommandType { Instruction, Subtitle, Balance, cmdVocabularyExerciseEnabled, cmdExerciseEnabled, instructionsWindowShow, RecordSource }
 
     public enum ControlType { Speak, RecordSource1, RecordSource2, RecordSource3 }
 
@@ -79,6 +79,10 @@ namespace PlayerControl
         public void SetCommand(CommandType c, object value)
         {
             commands[c] = value;
+            for (int i = 0; c == CommandType.RecordSource && i < buttonSources.Length; i++)
+            {
+                buttonSources[i].Font = new Font(Font, (int)value == i + 1 ? FontStyle.Bold : FontStyle.Regular);
+            }
             labelStatus.Text = string.Join("; ", commands.Select(kv => kv.Key + "=" + kv.Value));
         }
 
