@@ -978,7 +978,6 @@ namespace StudentApplication
 				loadPopUpWindowTexts(PopUpWindowTypes.PersonalData, frmPersonaldata);
 				frmPersonaldata.Closed += new System.EventHandler(frmPersonaldata_Closed);
 				frmPersonaldata.EventButton += new PersonalDataWindowEventHandler(frmPersonaldata_EventButton);
-				frmPersonaldataList.Add((int)message.Type, frmPersonaldata);
 				this.BringToFront();
 				frmPersonaldata.Location = new Point(this.Location.X + 30, this.Location.Y + 30);
 				frmPersonaldata.TopMost = true;

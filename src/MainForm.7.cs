@@ -702,6 +702,7 @@ namespace StudentApplication
             loadPopUpWindowTexts(PopUpWindowTypes.AdminSettings);
             frmAdminSettings.Associate = Convert.ToBoolean(myDataReader.Get(DataReader.ReaderDataType.StartupFileAssociate));
             frmAdminSettings.TutorSelection = readTutorSelection();
+            updateMixerView();
             if (frmAdminSettings.ShowDialog(this) == DialogResult.OK)
             {
                 writeTutorSelection(frmAdminSettings.TutorSelection);
