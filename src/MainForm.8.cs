@@ -305,6 +305,7 @@ namespace StudentApplication
                 }
             };
             frmQueryWindow.StartPosition = FormStartPosition.CenterScreen;
+            frmQueryWindow.TopMost = TopMost;
             BeginInvoke(new MethodInvoker(() => frmQueryWindow?.Show(this)));
         }
 
