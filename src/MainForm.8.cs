@@ -357,6 +357,7 @@ namespace StudentApplication
             {
                 Logger.LoggerClient.Log.LogError(logIdPrefix + "_error", "File not found: " + fileName);
                 StatusAreaWindow1.ErrorText = rm.GetString("missingFile") + fileName;
+                errorTimer.Interval = 5000;
                 errorTimer.Enabled = true;
                 return;
             }
@@ -566,6 +567,8 @@ namespace StudentApplication
                 case TAnnotationType.HTML:
                     bHandleHtmlAnnotationEvent = true;
                     ShowHtmlWindow(annotation.Data, false);
+                    if (frmExercise != null)
+                        frmExercise.Show();
                     break;
                 case TAnnotationType.Bookmark:
                     playerUI.SetProperty(PropertyType.BookmarkPosition, annotation.Duration + "|" + annotation.Position);

@@ -291,6 +291,7 @@ namespace PlayerEngine
                         w.Write(buffer, 0, (int)Math.Min(buffer.Length, left));
                     }
                 }
+                FileName = path;
                 return true;
             }
             catch (Exception)
