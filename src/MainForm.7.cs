@@ -393,7 +393,6 @@ namespace StudentApplication
         private void featureLaunch(long features)
         {
             Logger.LoggerClient.Log.LogInformation("Student_main", "featureLaunch " + features.ToString("X"));
-            volumebar1.SetCommand(VolumeBarProperty.ButtonSideTone, InThisModule(moduleFeatureTypes.sideTone));
             menuItemOpenMMS.Visible = InThisModule(moduleFeatureTypes.openStream);
             menuItem25.Visible = InThisModule(moduleFeatureTypes.openStream);
         }
