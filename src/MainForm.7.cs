@@ -605,6 +605,14 @@ namespace StudentApplication
                 default: text = rm.GetString("errorScreenView"); break;
             }
             Logger.LoggerClient.Log.LogError(logIdPrefix + "_error", "errorFound " + type + ": " + text);
+            showStatusText(text);
+        }
+
+        /// <summary>
+        /// Shows a text in the status area for five seconds; errorTimer_Tick clears it.
+        /// </summary>
+        private void showStatusText(string text)
+        {
             StatusAreaWindow1.ErrorText = text;
             errorTimer.Interval = 5000;
             errorTimer.Enabled = true;

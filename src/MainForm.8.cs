@@ -357,9 +357,7 @@ namespace StudentApplication
             if (!stream && !File.Exists(fileName))
             {
                 Logger.LoggerClient.Log.LogError(logIdPrefix + "_error", "File not found: " + fileName);
-                StatusAreaWindow1.ErrorText = rm.GetString("missingFile") + fileName;
-                errorTimer.Interval = 5000;
-                errorTimer.Enabled = true;
+                showStatusText(rm.GetString("missingFile") + fileName);
                 return;
             }
             showWaitPopup(waitPopupType.Open);
@@ -668,8 +666,7 @@ namespace StudentApplication
             if ((TError)returnValue == TError.SUCCESS)
             {
                 Logger.LoggerClient.Log.LogInformation("Student_main", "Audio devices verified.");
-                StatusAreaWindow1.ErrorText = rm.GetString("audioDevicesOk");
-                errorTimer.Enabled = true;
+                showStatusText(rm.GetString("audioDevicesOk"));
             }
             else
             {
