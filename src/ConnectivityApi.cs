@@ -115,6 +115,7 @@ namespace StudentApplication
             if (logWriting)
             {
                 Directory.CreateDirectory(logFolder);
+                stm.LogFolder = logFolder;
             }
             player = new PlayerEngine.MediaPlayer();
             player.StateChanged += (s, e) => raisePlayer(ConnnectivityEventsPlayer);

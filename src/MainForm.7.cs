@@ -552,10 +552,8 @@ namespace StudentApplication
             if (hide)
             {
                 Hide();
-                ShowInTaskbar = false;
                 return;
             }
-            ShowInTaskbar = true;
             Show();
             if (WindowState == FormWindowState.Minimized)
             {

@@ -250,7 +250,7 @@ namespace StudentApplication
 
         private void menuItem5_Click(object sender, EventArgs e)
         {
-            string help = Path.Combine(uiData.ApplicationStartDirectory, "Student.chm");
+            string help = Path.Combine(uiData.ApplicationStartDirectory, "Student.html");
             if (File.Exists(help))
                 Help.ShowHelp(this, help);
             else

@@ -50,7 +50,7 @@ namespace StudentApplication
                         Debugger.Launch();
                     }
                 }
-                else if (arg.ToLower() == "/tutorplayer" || (arg.StartsWith("/") && !File.Exists(arg)) || arg.StartsWith("-"))
+                else if (arg.ToLower() == "/tutorplayer" || (arg.StartsWith("/") && arg.IndexOf('/', 1) < 0) || arg.StartsWith("-"))
                 {
                     // Do nothing, these arguments are for consumption by Tutor
                 }
@@ -113,12 +113,12 @@ namespace StudentApplication
                         }
                     }
 
-                    // Non-flag arguments (an existing absolute path is not a flag) are joined with a
+                    // Non-flag arguments (a path holding a second "/" is not a flag) are joined with a
                     // space between them. That rebuilds a path passed unquoted in pieces, e.g. C:\My
                     // and File.x give "C:\My File.x".
                     foreach (string arg in e.CommandLine)
                     {
-                        if ((!arg.StartsWith("/") || File.Exists(arg)) && !arg.StartsWith("-"))
+                        if ((!arg.StartsWith("/") || arg.IndexOf('/', 1) > 0) && !arg.StartsWith("-"))
                         {
                             nonFlaggedArgsSB.Append(arg);
                             nonFlaggedArgsSB.Append(" ");

@@ -108,6 +108,9 @@ namespace StateManagerApi
         public event Action<string, string> ServerEvent;
         public event Action<bool> ConnectionChanged;
 
+        // Set when the program logs (/LOG): the lines sent and received go to a day log file there.
+        public string LogFolder;
+
         public StateManagerClient()
         {
         }
@@ -145,6 +148,7 @@ namespace StateManagerApi
                     connected = true;
                 }
                 w.WriteLine($"hello {context} {connectionName}");
+                log("sent", "hello " + context + " " + connectionName);
                 Thread reader = new Thread(() => readLoop(tcp, r)) { IsBackground = true, Name = "StateManagerClient reader" };
                 reader.Start();
             }
@@ -196,6 +200,7 @@ namespace StateManagerApi
                 try
                 {
                     writer.WriteLine(line);
+                    log("sent", line);
                 }
                 catch (Exception)
                 {
@@ -207,6 +212,25 @@ namespace StateManagerApi
         public void SetProperty(StmProperty p, object value)
         {
             Send("property", p + " " + (value ?? ""));
+        }
+
+        private void log(string direction, string line)
+        {
+            if (LogFolder == null)
+            {
+                return;
+            }
+            try
+            {
+                lock (sync)
+                {
+                    File.AppendAllText(Path.Combine(LogFolder, Logger.Common.GetDayLogFileName(Environment.UserName, 0, "Classroom")), DateTime.Now.ToString("HH:mm:ss.fff") + " " + direction + " " + line + Environment.NewLine);
+                }
+            }
+            catch (IOException)
+            {
+                // logging never ends the link
+            }
         }
 
         private void readLoop(TcpClient tcp, StreamReader reader)
@@ -221,6 +245,7 @@ namespace StateManagerApi
                     {
                         continue;
                     }
+                    log("received", line);
                     string trimmed = line.TrimStart();
                     int space = trimmed.IndexOf(' ');
                     string kind = space < 0 ? trimmed : trimmed.Substring(0, space);

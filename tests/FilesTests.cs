@@ -123,6 +123,10 @@ namespace StudentApplication.Tests
             File.Delete(name);
         }
 
+        [Fact]
+        public void MissingAbsolutePathOnTheCommandLineIsReported() => With(form =>
+            Assert.Equal("The file does not exist: /nowhere/missing.wav", ((StatusAreaWindow)Get(form, "StatusAreaWindow1")).ErrorText), "/UI", "/nowhere/missing.wav");
+
         [Theory]
         [InlineData("  a.wav ", true, "Stopped")]
         [InlineData("b.TXT", true, "Text to speech")]

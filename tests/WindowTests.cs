@@ -93,6 +93,26 @@ namespace StudentApplication.Tests
         }
 
         [Fact]
+        public void HideAndShowRunTheStartUpOnce()
+        {
+            MainForm form = AppHarness.Start();
+            try
+            {
+                int loads = 0;
+                form.Load += (s, e) => loads++;
+                AppHarness.Call(form, "toggleHidden", true, false);
+                AppHarness.Call(form, "notifyIcon1_DoubleClick", null, EventArgs.Empty);
+                AppHarness.Pump();
+                Assert.True(form.Visible);
+                Assert.Equal(0, loads);
+            }
+            finally
+            {
+                AppHarness.Close(form);
+            }
+        }
+
+        [Fact]
         public void CloseButtonExitsWhenNoExitIsOff()
         {
             MainForm form = AppHarness.Start();
