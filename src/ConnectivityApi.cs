@@ -340,6 +340,20 @@ namespace StudentApplication
                 case "license":
                     ConnectivityEventsLicense?.Invoke(new STM.Events.LicenseReply { Result = STM.Events.Result.Error_NoLicense, Action = STM.Events.Command.Lease });
                     break;
+                case "lock":
+                    object mainWindow = null;
+                    if (LockWindowCreating != null)
+                    {
+                        LockWindowCreating(ref mainWindow);
+                    }
+                    if (!stm.LockScreen(mainWindow) && eKeyboardDriverError != null)
+                    {
+                        eKeyboardDriverError();
+                    }
+                    break;
+                case "unlock":
+                    stm.UnlockScreen();
+                    break;
             }
         }
 

@@ -1106,7 +1106,7 @@ namespace StudentApplication
 				settingsControlWindow.Closed += new System.EventHandler(SettingsControlWindow_Closed);
 				settingsControlWindow.EventButton += new SettingsWindowEventHandler(SettingsControlWindow_EventButton);
 
-				settingsControlWindow.Show();
+				settingsControlWindow.Show(this);
 				settingsControlWindow.Location = new Point(this.Location.X + 30, this.Location.Y + 30);
 			}
 		}

@@ -484,7 +484,7 @@ namespace StudentApplication
         {
             if (property == MNProperty.AboutDialogModuleNames && aboutWindowControl != null)
             {
-                aboutWindowControl.SetPropertyText(AboutWindowControlType.AboutText, rm.GetString("aboutWinText") + "\n" + GetLiteTypeStatusText());
+                aboutWindowControl.SetPropertyText(AboutWindowControlType.AboutText, rm.GetString("aboutWinText") + (uiData.ProductID == ProductID.Student && !IsTutorPlayer() ? "" : "\n" + GetLiteTypeStatusText()));
             }
         }
 
@@ -706,6 +706,8 @@ namespace StudentApplication
                 return;
             }
             frmAdminSettings = new AdminSettingsWindow();
+            if (!string.IsNullOrEmpty(uiData.Postfix))
+                frmAdminSettings.RegistryPath = Brand.Brand.RegistryFullPath.Replace("\\Student\\", "\\Student_" + uiData.Postfix + "\\");
             loadPopUpWindowTexts(PopUpWindowTypes.AdminSettings);
             frmAdminSettings.Associate = Convert.ToBoolean(myDataReader.Get(DataReader.ReaderDataType.StartupFileAssociate));
             frmAdminSettings.TutorSelection = readTutorSelection();

@@ -207,7 +207,8 @@ namespace StudentApplication
             loadPopUpWindowTexts(PopUpWindowTypes.TutorSelectionWindow);
             if (frmTutorSelectionWindow.ShowDialog(this) == DialogResult.OK && frmTutorSelectionWindow.ClassroomName.Length > 0)
             {
-                ClassRoomChange(frmTutorSelectionWindow.ClassroomName);
+                classroomChange_Classroom = frmTutorSelectionWindow.ClassroomName;
+                licLeaseLicense();
             }
             frmTutorSelectionWindow.Dispose();
             frmTutorSelectionWindow = null;
@@ -296,7 +297,7 @@ namespace StudentApplication
             {
                 QueryWindow window = (QueryWindow)s;
                 frmQueryWindow = null;
-                if (window.DialogResult == DialogResult.OK && window.ServerName.Length > 0)
+                if (window.DialogResult == DialogResult.OK)
                 {
                     if (type == QueryWindowType.ServerChange)
                         ReConnect(window.ServerName);
@@ -565,15 +566,24 @@ namespace StudentApplication
                     break;
                 case TAnnotationType.HTML:
                     bHandleHtmlAnnotationEvent = true;
-                    ShowHtmlWindow(annotation.Data, false);
-                    if (frmExercise != null)
-                        frmExercise.Show();
+                    showExerciseWindow(annotation.Data);
                     break;
                 case TAnnotationType.Bookmark:
                     playerUI.SetProperty(PropertyType.BookmarkPosition, annotation.Duration + "|" + annotation.Position);
                     playerUI.SetProperty(PropertyType.Bookmark, annotation.Duration + "|" + annotation.Data);
                     break;
             }
+        }
+
+        /// <summary>
+        /// Opens the exercise window on the content and shows it; a path that opens no window
+        /// leaves a closed earlier window alone.
+        /// </summary>
+        private void showExerciseWindow(string path)
+        {
+            ShowHtmlWindow(path, false);
+            if (frmExercise != null && !frmExercise.IsDisposed)
+                frmExercise.Show();
         }
 
         #endregion
@@ -720,7 +730,7 @@ namespace StudentApplication
                     BeginCollect();
                     break;
                 case UserInterfaceEvent.ExerciseFile:
-                    ShowHtmlWindow(e.Line, false);
+                    showExerciseWindow(e.Line);
                     break;
                 case UserInterfaceEvent.InstructionsFile:
                     ShowInstuctionsWindow(e.Line, true);

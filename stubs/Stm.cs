@@ -209,6 +209,46 @@ namespace StateManagerApi
             Send("property", p + " " + (value ?? ""));
         }
 
+        private System.Windows.Forms.Form lockOwner;
+        private System.Windows.Forms.Form lockWindow;
+
+        /// <summary>
+        /// Shows a plain lock window over the main window. No keyboard blocker driver exists here,
+        /// so the keyboard stays free and the lock reports false.
+        /// </summary>
+        public bool LockScreen(object mainWindow)
+        {
+            lockOwner = (System.Windows.Forms.Form)mainWindow;
+            lockOwner.BeginInvoke(new Action(() =>
+            {
+                if (lockWindow == null)
+                {
+                    lockWindow = new System.Windows.Forms.Form { FormBorderStyle = System.Windows.Forms.FormBorderStyle.None, StartPosition = System.Windows.Forms.FormStartPosition.Manual,
+                        Bounds = lockOwner.Bounds, ShowInTaskbar = false, BackColor = System.Drawing.Color.DimGray, Text = "Locked" };
+                    lockWindow.Controls.Add(new System.Windows.Forms.Label { Text = "Locked by the tutor", Dock = System.Windows.Forms.DockStyle.Fill,
+                        TextAlign = System.Drawing.ContentAlignment.MiddleCenter, ForeColor = System.Drawing.Color.White });
+                    lockWindow.Show(lockOwner);
+                }
+            }));
+            return false;
+        }
+
+        public void UnlockScreen()
+        {
+            if (lockOwner == null)
+            {
+                return;
+            }
+            lockOwner.BeginInvoke(new Action(() =>
+            {
+                if (lockWindow != null)
+                {
+                    lockWindow.Close();
+                    lockWindow = null;
+                }
+            }));
+        }
+
         private void readLoop(TcpClient tcp, StreamReader reader)
         {
             try

@@ -227,6 +227,29 @@ namespace StudentApplication.Tests
             Assert.Equal(new[] { "property PlayerCollectStatus 3", "property PlayerCollectStatus 4" }, Lines("property PlayerCollectStatus"));
         }
 
+        [Fact]
+        public void TutorSelectionAsksTheLeaseAndTheRefusalJoinsNothing()
+        {
+            Connect();
+            Server("classroom Room 5", () => Status == "Connected: Room 5");
+            var answer = new System.Windows.Forms.Timer { Interval = 50 };
+            answer.Tick += (s, e) =>
+            {
+                var window = (Form)F("frmTutorSelectionWindow");
+                if (window == null || !window.Visible) return;
+                answer.Stop();
+                ((TextBox)AppHarness.Get(window, "classroomBox")).Text = "Room 12";
+                Click(window, "okButton");
+            };
+            answer.Start();
+            AppHarness.Call(form, "menuItem26_Click", form, EventArgs.Empty);
+            answer.Dispose();
+            Wait(() => Lines("lease ").Length == 2);
+            Server("license refused", () => Lines("myproperty _Error Error_NoLicense").Length == 1);
+            Assert.Empty(Lines("context"));
+            Assert.Equal("Connected: Room 5", Status);
+        }
+
         [Theory]
         [InlineData(Result.Error_NoneAvailable, Command.Lease, "myproperty _Error Error_NoneAvailable", "")]
         [InlineData(Result.Success, Command.Lease, "context Room 5", "Lic\nUser")]

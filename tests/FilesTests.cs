@@ -193,6 +193,27 @@ namespace StudentApplication.Tests
         }
 
         [Fact]
+        public void TutorExerciseShowsAndStaysClosedOnAPackageWithoutExercises()
+        {
+            string zip = Temp("bare.zip"), tmp = Path.GetDirectoryName(zip), old = Environment.GetEnvironmentVariable("TMP");
+            File.WriteAllText(Path.Combine(tmp, "Exercises.json"), "{\"title\":\"Lesson one\"}");
+            using (var z = new ZipArchive(File.Create(zip), ZipArchiveMode.Create))
+                z.CreateEntry("readme.txt");
+            Environment.SetEnvironmentVariable("TMP", tmp);
+            With(form =>
+            {
+                Call(form, "apiCB_CallbackConnection", form, new UserInterfaceNotifyEventArgs(UserInterfaceEvent.ExerciseFile, tmp));
+                var window = (Form)Get(form, "frmExercise");
+                Assert.True(window.Visible);
+                window.Close();
+                Run(form, "menuItemImportContent_Click", Pick(zip));
+                Environment.SetEnvironmentVariable("TMP", old);
+                Assert.True(window.IsDisposed && Get(form, "frmExercise") == window);
+                Assert.StartsWith(tmp, Annotations(form, TAnnotationType.HTML).Single().Data);
+            });
+        }
+
+        [Fact]
         public void RippingToolStartsOrReportsItsAbsence()
         {
             // The test host's base folder has no final slash: the tool goes where the program looks.

@@ -64,6 +64,11 @@ namespace StudentApplication.Forms
         private string saveRegistryTitle = "";
         private string saveRegistryFilter = "";
 
+        /// <summary>
+        /// The configuration key the running program reads; the export writes this key.
+        /// </summary>
+        public string RegistryPath = Brand.Brand.RegistryFullPath;
+
         public AdminSettingsWindow()
         {
             Panel main = PopupLayout.Init(this, null, 420, 398, out FlowLayoutPanel buttons);
@@ -212,18 +217,18 @@ namespace StudentApplication.Forms
                 try
                 {
                     RegistryKey root = Registry.LocalMachine;
-                    RegistryKey key = root.OpenSubKey(Brand.Brand.RegistryFullPath);
+                    RegistryKey key = root.OpenSubKey(RegistryPath);
                     if (key == null)
                     {
                         root = Registry.CurrentUser;
-                        key = root.OpenSubKey(Brand.Brand.RegistryFullPath);
+                        key = root.OpenSubKey(RegistryPath);
                     }
                     var reg = new StringBuilder("Windows Registry Editor Version 5.00\r\n");
                     if (key != null)
                     {
                         using (key)
                         {
-                            writeKey(reg, root.Name + "\\" + Brand.Brand.RegistryFullPath, key);
+                            writeKey(reg, root.Name + "\\" + RegistryPath, key);
                         }
                     }
                     File.WriteAllText(dialog.FileName, reg.ToString(), Encoding.Unicode);

@@ -28,6 +28,8 @@ namespace ClassroomServer
             "update <src> <dst>        deliver an update package",
             "name <student name>       set the student's name",
             "classroom <name>          set the classroom name",
+            "lock                      lock the student's screen",
+            "unlock                    unlock it",
             "license                   licence server: every lease is answered 'license refused'",
         };
 
