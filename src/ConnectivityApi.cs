@@ -86,11 +86,9 @@ namespace StudentApplication
         private readonly StateManagerApi.StateManagerClient stm = new StateManagerApi.StateManagerClient();
         private PlayerEngine.MediaPlayer player;
         private MixerControl.Mixer mixer;
-        private string[] contentKeys = new string[0];
         private string myName = "";
         private string myPosition = "";
         private string context = "";
-        private string culture = "";
         private string logFolder;
 
         public ConnectivityApi(string logIdPrefix)
@@ -139,7 +137,6 @@ namespace StudentApplication
 
         public void InitVocab(string culture)
         {
-            this.culture = culture;
         }
 
         public PlayerEngine.MediaPlayer GetPlayerInterface()
@@ -178,7 +175,6 @@ namespace StudentApplication
 
         public void SetLocalContentKeys(string[] keys)
         {
-            contentKeys = keys ?? new string[0];
         }
 
         #endregion

@@ -64,18 +64,38 @@ namespace StudentApplication
     /// </summary>
     public class PlayerCallbackEventArgs : EventArgs
     {
+        private readonly PlayerEngine.PlayerState state;
+        private readonly long position;
+        private readonly long length;
+        private readonly string fileName;
+
         public PlayerCallbackEventArgs(PlayerEngine.PlayerState state, long position, long length, string fileName)
         {
-            State = state;
-            Position = position;
-            Length = length;
-            FileName = fileName;
+            this.state = state;
+            this.position = position;
+            this.length = length;
+            this.fileName = fileName;
         }
 
-        public PlayerEngine.PlayerState State { get; }
-        public long Position { get; }
-        public long Length { get; }
-        public string FileName { get; }
+        public PlayerEngine.PlayerState State
+        {
+            get { return state; }
+        }
+
+        public long Position
+        {
+            get { return position; }
+        }
+
+        public long Length
+        {
+            get { return length; }
+        }
+
+        public string FileName
+        {
+            get { return fileName; }
+        }
     }
 
     public delegate void NotifyEventHandler(object sender, UserInterfaceNotifyEventArgs e);
@@ -115,8 +135,8 @@ namespace StudentApplication
             errorLabel.ForeColor = System.Drawing.Color.Firebrick;
             Controls.Add(errorLabel);
             Controls.Add(statusLabel);
-            statusLabel.Click += (s, e) => EventStatusArea?.Invoke(this, EventArgs.Empty);
-            errorLabel.Click += (s, e) => EventStatusArea?.Invoke(this, EventArgs.Empty);
+            statusLabel.Click += label_Click;
+            errorLabel.Click += label_Click;
         }
 
         public string StatusText
@@ -135,6 +155,14 @@ namespace StudentApplication
         {
             base.OnForeColorChanged(e);
             statusLabel.ForeColor = ForeColor;
+        }
+
+        private void label_Click(object sender, EventArgs e)
+        {
+            if (EventStatusArea != null)
+            {
+                EventStatusArea(this, EventArgs.Empty);
+            }
         }
     }
 }

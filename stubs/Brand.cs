@@ -25,11 +25,8 @@ namespace Brand
         public static string LicenseInstanceName = "LanguageLabStudent";
         public static BrandType BrandId = BrandType.LanguageLab;
 
-        private readonly AppType appType;
-
         public Brand(AppType t)
         {
-            appType = t;
         }
 
         public Image GetObject(BitmapsStudy.BrandPropertyType p)
@@ -52,11 +49,8 @@ namespace BitmapBmpLibraryControl
     {
         public enum AppType { Tutor, Solo, StudentSolo, Student }
 
-        private readonly AppType appType;
-
         public BitmapBmpControl(AppType t)
         {
-            appType = t;
         }
 
         public Image GetImage(BitmapLibrary b)

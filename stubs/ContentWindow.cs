@@ -85,7 +85,6 @@ namespace ContentWindow
         }
 
         public string FileName { get; protected set; }
-        public string Answers => textAnswers.Text;
 
         /// <summary>Writes the answers to a temporary .html file and asks the owner to save it.</summary>
         public string SaveAnswers()
@@ -135,31 +134,14 @@ namespace ContentWindow
 
     public class ExerciseForm : ContentForm
     {
-        private readonly DockHelper.FormDockHelper dock;
-
         public ExerciseForm(bool designMode, Form owner, DockHelper.FormDockHelper.DockLocation where)
         {
             DesignMode = designMode;
-            dock = new DockHelper.FormDockHelper(this, owner, where);
+            new DockHelper.FormDockHelper(this, owner, where);
             textAnswers.ReadOnly = designMode;
         }
 
         public new bool DesignMode { get; }
-
-        public void LoadExercise(string path)
-        {
-            FileName = path;
-            string text = "";
-            try
-            {
-                text = File.ReadAllText(path);
-            }
-            catch (Exception ex)
-            {
-                text = ex.Message;
-            }
-            ShowContent(Path.GetFileNameWithoutExtension(path), text);
-        }
     }
 }
 
@@ -170,7 +152,6 @@ namespace ContentWindow2
     public class DynamicContentForm : ContentForm
     {
         private static readonly string[] shownKeys = { "title", "name", "question", "text", "prompt", "instruction", "instructions" };
-        private readonly DockHelper.FormDockHelper dock;
         private readonly string closeQuery;
         private readonly bool sessionLocked;
         private bool changed;
@@ -180,7 +161,7 @@ namespace ContentWindow2
             this.closeQuery = closeQuery;
             this.sessionLocked = sessionLocked;
             Text = (productName + " " + productVersion).Trim();
-            dock = new DockHelper.FormDockHelper(this, owner, where);
+            new DockHelper.FormDockHelper(this, owner, where);
             string path = exercisesJsonPath ?? "";
             if (!File.Exists(path))
             {

@@ -24,12 +24,6 @@ namespace Win32Security
 
     public class License
     {
-        public License(string productCode, string contentKey)
-        {
-            ProductCode = productCode;
-            ContentKey = contentKey;
-        }
-
         public string ProductCode { get; }
         public string ContentKey { get; }
     }

@@ -99,17 +99,15 @@ namespace DockHelper
 {
     public class FormDockHelper
     {
-        public enum DockLocation { RIGHT, LEFT }
+        public enum DockLocation { RIGHT }
 
         private readonly Form child;
         private readonly Form owner;
-        private readonly DockLocation where;
 
         public FormDockHelper(Form child, Form owner, DockLocation where)
         {
             this.child = child;
             this.owner = owner;
-            this.where = where;
             if (child == null || owner == null)
             {
                 return;
@@ -132,8 +130,7 @@ namespace DockHelper
             {
                 return;
             }
-            int x = where == DockLocation.RIGHT ? owner.Right : owner.Left - child.Width;
-            child.Location = new Point(x, owner.Top);
+            child.Location = new Point(owner.Right, owner.Top);
         }
 
         private void ownerMoved(object sender, EventArgs e)

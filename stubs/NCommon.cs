@@ -37,7 +37,7 @@ namespace NCommon
         }
     }
 
-    public enum SendTargetType { Tutor, Classroom }
+    public enum SendTargetType { Tutor }
 
     public class MediaDriveCD
     {

@@ -68,13 +68,6 @@ namespace RegistryReader
                         {
                             continue;
                         }
-                        foreach (KeyValuePair<ConfigEntry, object> d in defaults)
-                        {
-                            if (key.GetValue(d.Key.ToString()) == null)
-                            {
-                                key.SetValue(d.Key.ToString(), d.Value, d.Value is int ? RegistryValueKind.DWord : RegistryValueKind.String);
-                            }
-                        }
                     }
                     root = hive;
                     return OpenReturnValue.Ok;

@@ -39,7 +39,6 @@ namespace STM.Events
     public class FileStartEventArgs : EventArgs
     {
         public string FileName { get; set; }
-        public long Size { get; set; }
     }
 
     public delegate void STMUpdateFileTransferStarted(string src, string dst);
@@ -260,11 +259,8 @@ namespace StateManagerApi
 
     public class StatusUI
     {
-        private IStateManager stm;
-
         public void SetSTMInterface(IStateManager stm)
         {
-            this.stm = stm;
         }
     }
 

@@ -25,7 +25,6 @@ namespace Subtitle
 
     public class Client
     {
-        private readonly PlayerInterface player;
         private readonly Form view = new Form();
         private readonly DataGridView grid = new DataGridView();
         private string savedLines = "";
@@ -35,7 +34,6 @@ namespace Subtitle
 
         public Client(PlayerInterface player, Point location, string language)
         {
-            this.player = player;
             view.Text = "Subtitles";
             view.StartPosition = FormStartPosition.Manual;
             view.Location = location;

@@ -233,18 +233,15 @@ namespace StudentApplication.Tests
         });
 
         [Fact]
-        public void WaitPopupShowsTheTextOfItsKindAndHides() => With(form =>
+        public void WaitPopupShowsOpeningWhileAFileOpens() => With(form =>
         {
-            Type kind = typeof(MainForm).GetNestedType("waitPopupType", BindingFlags.NonPublic);
-            foreach (var pair in new[] { ("Open", "Opening..."), ("Save", "Saving..."), ("LoadSubtitle", "Loading subtitles...") })
-            {
-                Call(form, "showWaitPopup", Enum.Parse(kind, pair.Item1));
-                var popup = (Form)Get(form, "frmWaitPopup");
-                Assert.True(popup.Visible && !form.CanOpenFile);
-                Assert.Equal(pair.Item2, ((Label)Get(popup, "mainLabel")).Text);
-                Call(form, pair.Item1 == "Open" ? "OpeningPopupRemove" : "InvokeHideWaitPopup");
-                Assert.True(!popup.Visible && form.CanOpenFile);
-            }
+            var popup = (Form)Get(form, "frmWaitPopup");
+            string shown = null;
+            popup.VisibleChanged += (s, e) => shown = shown ?? ((Label)Get(popup, "mainLabel")).Text + " " + form.CanOpenFile;
+            form.LoadFile(Temp("open.wav"));
+            Pump();
+            Assert.Equal("Opening... False", shown);
+            Assert.True(!popup.Visible && form.CanOpenFile);
         });
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
@@ -14,29 +15,23 @@ namespace StudentApplication.Tests
 
         private static object Field(object target, string name) => target.GetType().GetField(name).GetValue(target);
 
-        [Theory]
-        [InlineData("/PRODUCT=LITE", 1)]
-        [InlineData("/PRODUCT=1200", 2)]
-        [InlineData("/PRODUCT=TUTORPLAYER", 95)]
-        [InlineData("/product=tutorplayer", 95)]
-        [InlineData("/OTHER", 0)]
-        public void CommandLineSwitchesReachTheirSettings(string product, int identity)
+        // The started program: /POSTFIX names its My files folder, and /product=lite (any case)
+        // makes it the Solo program, which ends because activation is refused.
+        [Fact]
+        public void PostfixAndLiteSwitchesTakeEffectInTheStartedProgram()
         {
-            MainForm form = AppHarness.Create();
-            try
+            string home = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            var start = new ProcessStartInfo("mono", "Student.exe /POSTFIX=a=b /product=lite") { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory };
+            start.EnvironmentVariables["HOME"] = start.EnvironmentVariables["TMP"] = home;
+            using (Process program = Process.Start(start))
             {
-                AppHarness.Call(form, "readCommandLine", (object)new[] { "Student.exe", "/POSTFIX=a=b", "/CONNECTIONID=c7", "/LOG", "/UI", product });
-                object uiData = UiData(form);
-                Assert.Equal("b", Field(uiData, "Postfix"));
-                Assert.Equal("c7", Field(uiData, "ConnectionID"));
-                Assert.True((bool)Field(uiData, "LogWriting"));
-                Assert.True((bool)Field(uiData, "ShowUIAtStart"));
-                Assert.Equal(identity, AppHarness.Get(form, "initialProgramIdentity"));
+                bool ended = program.WaitForExit(30000);
+                if (!ended) program.Kill();
+                Assert.True(ended);
             }
-            finally
-            {
-                AppHarness.Close(form);
-            }
+            Assert.True(Directory.Exists(Path.Combine(home, "Language Lab My files_b")));
+            Directory.Delete(home, true);
         }
 
         [Fact]

@@ -99,6 +99,12 @@ namespace StudentApplication.Class
     /// </summary>
     public class FileStateManager
     {
-        public bool FileChanged { get; set; }
+        private bool fileChanged;
+
+        public bool FileChanged
+        {
+            get { return fileChanged; }
+            set { fileChanged = value; }
+        }
     }
 }

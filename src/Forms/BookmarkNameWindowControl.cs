@@ -21,10 +21,10 @@ namespace StudentApplication.Forms
             nameBox = PopupLayout.AddTextBox(main, PopupLayout.Gap, 32, 304);
             cancelButton = PopupLayout.AddButton(buttons, (s, e) =>
             {
-                EventButton?.Invoke(this, new PopupButtonEventArgs(PopupButton.Cancel, ""));
+                raiseEventButton(PopupButton.Cancel, "");
                 PopupLayout.CloseIfOpen(this);
             });
-            applyButton = PopupLayout.AddButton(buttons, (s, e) => EventButton?.Invoke(this, new PopupButtonEventArgs(PopupButton.Ok, nameBox.Text)));
+            applyButton = PopupLayout.AddButton(buttons, (s, e) => raiseEventButton(PopupButton.Ok, nameBox.Text));
             AcceptButton = applyButton;
         }
 
@@ -59,6 +59,14 @@ namespace StudentApplication.Forms
                     return cancelButton;
                 default:
                     return this;
+            }
+        }
+
+        private void raiseEventButton(PopupButton button, string text)
+        {
+            if (EventButton != null)
+            {
+                EventButton(this, new PopupButtonEventArgs(button, text));
             }
         }
     }

@@ -11,21 +11,29 @@ namespace StudentApplication.Forms
         Reply,
         Close,
         Yes,
-        No,
-        Browse
+        No
     }
 
     public class PopupButtonEventArgs : EventArgs
     {
+        private readonly PopupButton button;
+        private readonly string text;
+
         public PopupButtonEventArgs(PopupButton button, string text)
         {
-            Button = button;
-            Text = text;
+            this.button = button;
+            this.text = text;
         }
 
-        public PopupButton Button { get; }
+        public PopupButton Button
+        {
+            get { return button; }
+        }
 
-        public string Text { get; }
+        public string Text
+        {
+            get { return text; }
+        }
     }
 
     public class WantSaveWindowEventArgs : PopupButtonEventArgs
@@ -41,12 +49,17 @@ namespace StudentApplication.Forms
 
     public class HomeworkSendEventArgs : EventArgs
     {
+        private readonly List<string> files;
+
         public HomeworkSendEventArgs(List<string> files)
         {
-            Files = files;
+            this.files = files;
         }
 
-        public List<string> Files { get; }
+        public List<string> Files
+        {
+            get { return files; }
+        }
     }
 
     public delegate void MessageWindowEventHandler(object sender, PopupButtonEventArgs e);

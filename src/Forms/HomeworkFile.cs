@@ -4,12 +4,33 @@ namespace StudentApplication.Forms
 {
     public class HomeworkFile
     {
-        public string Path { get; set; }
+        private string path;
+        private long size;
+        private DateTime modified;
+        private HRControlType status;
 
-        public long Size { get; set; }
+        public string Path
+        {
+            get { return path; }
+            set { path = value; }
+        }
 
-        public DateTime Modified { get; set; }
+        public long Size
+        {
+            get { return size; }
+            set { size = value; }
+        }
 
-        public HRControlType Status { get; set; }
+        public DateTime Modified
+        {
+            get { return modified; }
+            set { modified = value; }
+        }
+
+        public HRControlType Status
+        {
+            get { return status; }
+            set { status = value; }
+        }
     }
 }

@@ -158,9 +158,9 @@ namespace StudentApplication.Forms
                     paths.Add(file.Path);
                 }
             }
-            if (paths.Count > 0)
+            if (paths.Count > 0 && SendFiles != null)
             {
-                SendFiles?.Invoke(this, new HomeworkSendEventArgs(paths));
+                SendFiles(this, new HomeworkSendEventArgs(paths));
             }
         }
 

@@ -26,7 +26,10 @@ namespace StudentApplication.Forms
             Button save = PopupLayout.AddButton(buttons, (s, e) =>
             {
                 saved = true;
-                eventSaveClicked?.Invoke(this, editor.Rtf, closableCheck.Checked);
+                if (eventSaveClicked != null)
+                {
+                    eventSaveClicked(this, editor.Rtf, closableCheck.Checked);
+                }
             });
             save.Text = PopupLayout.GetString(culture, "instructionsSaveButtonText");
             closableCheck = new CheckBox { AutoSize = true, Margin = new Padding(PopupLayout.Gap, 4, PopupLayout.Gap, 0) };
@@ -34,9 +37,9 @@ namespace StudentApplication.Forms
             buttons.Controls.Add(closableCheck);
             FormClosed += (s, e) =>
             {
-                if (!saved)
+                if (!saved && m_eClosed != null)
                 {
-                    m_eClosed?.Invoke();
+                    m_eClosed();
                 }
             };
             Culture = culture;

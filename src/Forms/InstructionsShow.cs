@@ -6,7 +6,6 @@ namespace StudentApplication.Forms
     public class InstructionsShow : Form
     {
         private readonly RichTextBox viewer;
-        private readonly DockHelper.FormDockHelper dockHelper;
         private string culture;
         private bool closable;
 
@@ -25,7 +24,7 @@ namespace StudentApplication.Forms
             FormClosing += (s, e) => e.Cancel = !closable && e.CloseReason == CloseReason.UserClosing;
             IsClosable = isClosable;
             Rtf = rtf;
-            dockHelper = new DockHelper.FormDockHelper(this, owner, where);
+            new DockHelper.FormDockHelper(this, owner, where);
         }
 
         public bool IsClosable

@@ -34,12 +34,11 @@ namespace StudentApplication.Forms
             PopupButton closing = receive ? PopupButton.Close : PopupButton.Cancel;
             cancelButton = PopupLayout.AddButton(buttons, (s, e) =>
             {
-                EventButton?.Invoke(this, new PopupButtonEventArgs(closing, ""));
+                raiseEventButton(closing, "");
                 PopupLayout.CloseIfOpen(this);
             });
-            mainButton = PopupLayout.AddButton(buttons, (s, e) => EventButton?.Invoke(this, receive
-                ? new PopupButtonEventArgs(PopupButton.Reply, lastMessage)
-                : new PopupButtonEventArgs(PopupButton.Send, textArea.Text)));
+            mainButton = PopupLayout.AddButton(buttons, (s, e) => raiseEventButton(receive ? PopupButton.Reply : PopupButton.Send,
+                receive ? lastMessage : textArea.Text));
         }
 
         public void AddMessage(string message)
@@ -87,6 +86,14 @@ namespace StudentApplication.Forms
                     return textArea;
                 default:
                     return this;
+            }
+        }
+
+        private void raiseEventButton(PopupButton button, string text)
+        {
+            if (EventButton != null)
+            {
+                EventButton(this, new PopupButtonEventArgs(button, text));
             }
         }
     }

@@ -27,11 +27,11 @@ namespace StudentApplication.Forms
             positionBox = PopupLayout.AddTextBox(main, 144, 40, 208);
             cancelButton = PopupLayout.AddButton(buttons, (s, e) =>
             {
-                EventButton?.Invoke(this, new PopupButtonEventArgs(PopupButton.Cancel, ""));
+                raiseEventButton(PopupButton.Cancel, "");
                 PopupLayout.CloseIfOpen(this);
             });
             applyButton = PopupLayout.AddButton(buttons, (s, e) =>
-                EventButton?.Invoke(this, new PopupButtonEventArgs(PopupButton.Ok, nameBox.Text + "\n" + positionBox.Text)));
+                raiseEventButton(PopupButton.Ok, nameBox.Text + "\n" + positionBox.Text));
             AcceptButton = applyButton;
         }
 
@@ -75,6 +75,14 @@ namespace StudentApplication.Forms
                     return cancelButton;
                 default:
                     return this;
+            }
+        }
+
+        private void raiseEventButton(PopupButton button, string text)
+        {
+            if (EventButton != null)
+            {
+                EventButton(this, new PopupButtonEventArgs(button, text));
             }
         }
     }

@@ -58,7 +58,10 @@ namespace StudentApplication.Forms
 
         private void press(PopupButton button, DialogResult result)
         {
-            EventButton?.Invoke(this, new PopupButtonEventArgs(button, button == PopupButton.Ok ? ServerName : ""));
+            if (EventButton != null)
+            {
+                EventButton(this, new PopupButtonEventArgs(button, button == PopupButton.Ok ? ServerName : ""));
+            }
             PopupLayout.Finish(this, result);
         }
     }

@@ -69,16 +69,20 @@ namespace StudentApplication.Forms
 
             cancelButton = PopupLayout.AddButton(buttons, (s, e) =>
             {
-                EventButton?.Invoke(this, new PopupButtonEventArgs(PopupButton.Cancel, ""));
+                raiseEventButton(PopupButton.Cancel, "");
                 PopupLayout.CloseIfOpen(this);
             });
-            applyButton = PopupLayout.AddButton(buttons, (s, e) => EventButton?.Invoke(this, new PopupButtonEventArgs(PopupButton.Ok, SelectedCulture)));
+            applyButton = PopupLayout.AddButton(buttons, (s, e) => raiseEventButton(PopupButton.Ok, SelectedCulture));
             AcceptButton = applyButton;
         }
 
         public string SelectedCulture
         {
-            get { return (languageCombo.SelectedItem as LanguageItem)?.Name ?? DefaultCulture; }
+            get
+            {
+                LanguageItem item = languageCombo.SelectedItem as LanguageItem;
+                return item != null ? item.Name : DefaultCulture;
+            }
         }
 
         public void SetControlText(SettingsWindowControlType type, string text)
@@ -270,14 +274,27 @@ namespace StudentApplication.Forms
             }
         }
 
+        private void raiseEventButton(PopupButton button, string text)
+        {
+            if (EventButton != null)
+            {
+                EventButton(this, new PopupButtonEventArgs(button, text));
+            }
+        }
+
         private sealed class LanguageItem
         {
+            private readonly string name;
+
             public LanguageItem(string name)
             {
-                Name = name;
+                this.name = name;
             }
 
-            public string Name { get; }
+            public string Name
+            {
+                get { return name; }
+            }
 
             public override string ToString()
             {

@@ -44,7 +44,10 @@ namespace StudentApplication.Forms
 
         private void press(PopupButton button, DialogResult result)
         {
-            EventButton?.Invoke(this, new WantSaveWindowEventArgs(button, ""));
+            if (EventButton != null)
+            {
+                EventButton(this, new WantSaveWindowEventArgs(button, ""));
+            }
             PopupLayout.Finish(this, result);
         }
     }
