@@ -49,12 +49,17 @@ namespace StudentApplication
 
         public class PlayerAnnotationEventArgs : EventArgs
         {
+            private IPlayerAnnotation annotation;
+
             public PlayerAnnotationEventArgs(IPlayerAnnotation annotation)
             {
-                Annotation = annotation;
+                this.annotation = annotation;
             }
 
-            public IPlayerAnnotation Annotation { get; }
+            public IPlayerAnnotation Annotation
+            {
+                get { return annotation; }
+            }
         }
 
         public event PlayerAnnotationCallbackEventHandler ConnnectivityEventsAnnotation;
@@ -98,7 +103,13 @@ namespace StudentApplication
             stm.ConnectionChanged += stm_ConnectionChanged;
         }
 
-        public object Parent { get; set; }
+        private object parent;
+
+        public object Parent
+        {
+            get { return parent; }
+            set { parent = value; }
+        }
 
         public bool IsConnected
         {
@@ -123,7 +134,7 @@ namespace StudentApplication
                 {
                     player.Pause();
                 }
-                raisePlayer((o, a) => ConnectivityEventsTimelineInfo?.Invoke(o, a));
+                raisePlayer((o, a) => { if (ConnectivityEventsTimelineInfo != null) ConnectivityEventsTimelineInfo(o, a); });
             };
             Logger.LoggerClient.Log.LogInformation(logIdPrefix + "_action", "ConnectivityApi Init log folder " + logFolder);
         }
@@ -131,9 +142,9 @@ namespace StudentApplication
         public void InitMixer(string name)
         {
             mixer = new MixerControl.Mixer(name);
-            mixer.VolumeChanged += (s, e) => EventMixerVolume?.Invoke(this, e);
-            mixer.SidetoneChanged += (s, e) => EventMixerSidetone?.Invoke(this, e);
-            mixer.AudioDeviceEvent += (s, e) => EventMixerAudioDeviceEvent?.Invoke(this, e);
+            mixer.VolumeChanged += (s, e) => { if (EventMixerVolume != null) EventMixerVolume(this, e); };
+            mixer.SidetoneChanged += (s, e) => { if (EventMixerSidetone != null) EventMixerSidetone(this, e); };
+            mixer.AudioDeviceEvent += (s, e) => { if (EventMixerAudioDeviceEvent != null) EventMixerAudioDeviceEvent(this, e); };
         }
 
         public void InitVocab(string culture)
@@ -158,7 +169,8 @@ namespace StudentApplication
         public void PlayerReinitDevices(ApiCallback callback)
         {
             player.Stop();
-            callback?.Invoke(TError.SUCCESS);
+            if (callback != null)
+                callback(TError.SUCCESS);
         }
 
         /// <summary>
@@ -168,10 +180,12 @@ namespace StudentApplication
         public void VerifyAudioDevices(ApiCallback callback)
         {
             bool ok = mixer != null && mixer.SelectRecordingSource(mixer.RecordingSource);
-            ConnnectivityEventsAudio?.Invoke(this, ok
-                ? new UserInterfaceAudioEventArgs(AudioEventType.DevicesVerified, 1, 1)
-                : new UserInterfaceAudioEventArgs(AudioEventType.DeviceError, 1, "No recording device"));
-            callback?.Invoke(ok ? TError.SUCCESS : TError.FAILED);
+            if (ConnnectivityEventsAudio != null)
+                ConnnectivityEventsAudio(this, ok
+                    ? new UserInterfaceAudioEventArgs(AudioEventType.DevicesVerified, 1, 1)
+                    : new UserInterfaceAudioEventArgs(AudioEventType.DeviceError, 1, "No recording device"));
+            if (callback != null)
+                callback(ok ? TError.SUCCESS : TError.FAILED);
         }
 
         public void SetLocalContentKeys(string[] keys)
@@ -287,7 +301,8 @@ namespace StudentApplication
 
         private void notify(UserInterfaceNotifyEventArgs e)
         {
-            ConnnectivityEventsUserInterface?.Invoke(this, e);
+            if (ConnnectivityEventsUserInterface != null)
+                ConnnectivityEventsUserInterface(this, e);
         }
 
         private void stm_ConnectionChanged(bool connected)
@@ -304,15 +319,18 @@ namespace StudentApplication
             switch (kind)
             {
                 case "message":
-                    ConnnectivityEventsUserMessage?.Invoke(this, new UserInterfaceMessageEventArgs(UserInterfaceEvent.TutorMessage, null, text));
+                    if (ConnnectivityEventsUserMessage != null)
+                        ConnnectivityEventsUserMessage(this, new UserInterfaceMessageEventArgs(UserInterfaceEvent.TutorMessage, null, text));
                     break;
                 case "personaldata":
                     UserInterfaceEvent e = text == "cancel" ? UserInterfaceEvent.PersonalDataCancel : UserInterfaceEvent.PersonalDataRequest;
-                    ConnnectivityEventsUserMessage?.Invoke(this, new UserInterfaceMessageEventArgs(e, null,
-                        new GUIMessages.Message(GUIMessages.Message.MessageTypes.PersonalDataRequest, text)));
+                    if (ConnnectivityEventsUserMessage != null)
+                        ConnnectivityEventsUserMessage(this, new UserInterfaceMessageEventArgs(e, null,
+                            new GUIMessages.Message(GUIMessages.Message.MessageTypes.PersonalDataRequest, text)));
                     break;
                 case "screen":
-                    ConnnectivityEventsScreenTransfer?.Invoke(this, new ScreenEventArgs(text == "stop" ? ScreenEventType.Stop : ScreenEventType.Start, null, null));
+                    if (ConnnectivityEventsScreenTransfer != null)
+                        ConnnectivityEventsScreenTransfer(this, new ScreenEventArgs(text == "stop" ? ScreenEventType.Stop : ScreenEventType.Start, null, null));
                     break;
                 case "collect":
                     notify(new UserInterfaceNotifyEventArgs(UserInterfaceEvent.CollectRequest, text));
@@ -335,7 +353,8 @@ namespace StudentApplication
                     update(text);
                     break;
                 case "license":
-                    ConnectivityEventsLicense?.Invoke(new STM.Events.LicenseReply { Result = STM.Events.Result.Error_NoLicense, Action = STM.Events.Command.Lease });
+                    if (ConnectivityEventsLicense != null)
+                        ConnectivityEventsLicense(new STM.Events.LicenseReply { Result = STM.Events.Result.Error_NoLicense, Action = STM.Events.Command.Lease });
                     break;
                 case "lock":
                     object mainWindow = null;
@@ -362,15 +381,18 @@ namespace StudentApplication
             string[] parts = text.Split(new[] { ' ' }, 2);
             string src = parts[0];
             string dst = parts.Length > 1 ? parts[1] : "";
-            eUpdateStarted?.Invoke(src, dst);
+            if (eUpdateStarted != null)
+                eUpdateStarted(src, dst);
             try
             {
                 File.Copy(src, dst, true);
-                eUpdateFinished?.Invoke(src, dst);
+                if (eUpdateFinished != null)
+                    eUpdateFinished(src, dst);
             }
             catch (Exception ex)
             {
-                eUpdateError?.Invoke(src, dst, ex.Message);
+                if (eUpdateError != null)
+                    eUpdateError(src, dst, ex.Message);
             }
         }
 
@@ -400,7 +422,8 @@ namespace StudentApplication
         {
             if (mixer == null || !mixer.SelectRecordingSource(device))
             {
-                SelectRecordingDeviceFail2?.Invoke(device.ToString());
+                if (SelectRecordingDeviceFail2 != null)
+                    SelectRecordingDeviceFail2(device.ToString());
             }
         }
 
@@ -410,7 +433,8 @@ namespace StudentApplication
 
         private void raisePlayer(PlayerCallbackEventHandler handler)
         {
-            handler?.Invoke(this, new PlayerCallbackEventArgs(player.State, player.Position, player.Length, player.FileName));
+            if (handler != null)
+                handler(this, new PlayerCallbackEventArgs(player.State, player.Position, player.Length, player.FileName));
         }
 
         public void SetUpdatePositionInterval(int interval)
@@ -430,12 +454,14 @@ namespace StudentApplication
             {
                 annotations.AddRange(AnnotationStore.Load(fileName));
             }
-            callback?.Invoke(ok ? TError.SUCCESS : TError.NOT_FOUND);
+            if (callback != null)
+                callback(ok ? TError.SUCCESS : TError.NOT_FOUND);
             if (ok)
             {
                 foreach (IPlayerAnnotation annotation in annotations.ToList())
                 {
-                    ConnnectivityEventsAnnotation?.Invoke(this, new PlayerAnnotationEventArgs(annotation));
+                    if (ConnnectivityEventsAnnotation != null)
+                        ConnnectivityEventsAnnotation(this, new PlayerAnnotationEventArgs(annotation));
                 }
             }
         }
@@ -444,7 +470,8 @@ namespace StudentApplication
         {
             player.New();
             annotations.Clear();
-            callback?.Invoke(TError.SUCCESS);
+            if (callback != null)
+                callback(TError.SUCCESS);
         }
 
         public void PlayerSave(ApiCallback callback, string fileName, int sampleRate, int bitsPerSample, int channels)
@@ -454,53 +481,62 @@ namespace StudentApplication
             {
                 AnnotationStore.Save(fileName, annotations);
             }
-            callback?.Invoke(ok ? TError.SUCCESS : TError.FAILED);
+            if (callback != null)
+                callback(ok ? TError.SUCCESS : TError.FAILED);
         }
 
         public void PlayerSetPosition(ApiCallback callback, long position)
         {
             if (position < 0 || position > player.Length)
             {
-                callback?.Invoke(TError.FAILED);
+                if (callback != null)
+                    callback(TError.FAILED);
                 return;
             }
             player.Position = position;
-            callback?.Invoke(TError.SUCCESS);
+            if (callback != null)
+                callback(TError.SUCCESS);
         }
 
         public void PlayerGetPosition(ApiCallback callback, int parameter)
         {
-            callback?.Invoke(new PlayerReturnValueEventArgs { Parameter = parameter, Position = player.Position });
+            if (callback != null)
+                callback(new PlayerReturnValueEventArgs { Parameter = parameter, Position = player.Position });
         }
 
         public void PlayerStart(ApiCallback callback)
         {
             player.Play();
-            callback?.Invoke(TError.SUCCESS);
+            if (callback != null)
+                callback(TError.SUCCESS);
         }
 
         public void PlayerStop(ApiCallback callback)
         {
             player.Stop();
-            callback?.Invoke(TError.SUCCESS);
+            if (callback != null)
+                callback(TError.SUCCESS);
         }
 
         public void PlayerPause(ApiCallback callback)
         {
             player.Pause();
-            callback?.Invoke(TError.SUCCESS);
+            if (callback != null)
+                callback(TError.SUCCESS);
         }
 
         public void PlayerRecord(ApiCallback callback)
         {
             player.Record();
-            callback?.Invoke(TError.SUCCESS);
+            if (callback != null)
+                callback(TError.SUCCESS);
         }
 
         public void ClearStudentTrack(ApiCallback callback)
         {
             player.ClearStudentTrack();
-            callback?.Invoke(TError.SUCCESS);
+            if (callback != null)
+                callback(TError.SUCCESS);
         }
 
         /// <summary>
@@ -526,7 +562,8 @@ namespace StudentApplication
         public void DeleteAnnotations(ApiCallback callback, List<TAnnotationType> types)
         {
             annotations.RemoveAll(a => types.Contains(a.Type));
-            callback?.Invoke(new AnnotationOperationEventArgs(TError.SUCCESS));
+            if (callback != null)
+                callback(new AnnotationOperationEventArgs(TError.SUCCESS));
         }
 
         /// <summary>
@@ -537,8 +574,10 @@ namespace StudentApplication
         {
             IPlayerAnnotation annotation = new PlayerAnnotation(TAnnotationType.HTML, 0, 0, path);
             annotations.Add(annotation);
-            callback?.Invoke(new AnnotationOperationEventArgs(TError.SUCCESS));
-            ConnnectivityEventsAnnotation?.Invoke(this, new PlayerAnnotationEventArgs(annotation));
+            if (callback != null)
+                callback(new AnnotationOperationEventArgs(TError.SUCCESS));
+            if (ConnnectivityEventsAnnotation != null)
+                ConnnectivityEventsAnnotation(this, new PlayerAnnotationEventArgs(annotation));
         }
 
         /// <summary>
@@ -547,25 +586,29 @@ namespace StudentApplication
         public void AddTextAnnotation(ApiCallback callback, string file, bool isClosable)
         {
             annotations.Add(new PlayerAnnotation(TAnnotationType.Text, 0, 0, File.ReadAllText(file), isClosable));
-            callback?.Invoke(new AnnotationOperationEventArgs(TError.SUCCESS));
+            if (callback != null)
+                callback(new AnnotationOperationEventArgs(TError.SUCCESS));
         }
 
         public void AddAnnotations(ApiCallback callback, List<IPlayerAnnotation> list)
         {
             annotations.AddRange(list);
-            callback?.Invoke(new AnnotationOperationEventArgs(TError.SUCCESS));
+            if (callback != null)
+                callback(new AnnotationOperationEventArgs(TError.SUCCESS));
         }
 
         public void GetAnnotationsByType(ApiCallback callback, params TAnnotationType[] types)
         {
-            callback?.Invoke(annotations.Where(a => types.Contains(a.Type)).OrderBy(a => a.Position).ToList());
+            if (callback != null)
+                callback(annotations.Where(a => types.Contains(a.Type)).OrderBy(a => a.Position).ToList());
         }
 
         public void CreateBookmarkAnnotation(ApiCallback callback, int index, long position, string name)
         {
             annotations.RemoveAll(a => a.Type == TAnnotationType.Bookmark && a.Duration == index);
             annotations.Add(new PlayerAnnotation(TAnnotationType.Bookmark, position, index, name ?? ""));
-            callback?.Invoke(new PlayerReturnValueEventArgs { Parameter = index, Position = position });
+            if (callback != null)
+                callback(new PlayerReturnValueEventArgs { Parameter = index, Position = position });
         }
 
         #endregion

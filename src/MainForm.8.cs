@@ -307,7 +307,11 @@ namespace StudentApplication
             };
             frmQueryWindow.StartPosition = FormStartPosition.CenterScreen;
             frmQueryWindow.TopMost = TopMost;
-            BeginInvoke(new MethodInvoker(() => frmQueryWindow?.Show(this)));
+            BeginInvoke(new MethodInvoker(() =>
+            {
+                if (frmQueryWindow != null)
+                    frmQueryWindow.Show(this);
+            }));
         }
 
         private bool liteConnectionQueryWindowShow(ref string server)
