@@ -120,6 +120,7 @@ namespace StudentApplication
         private WantSaveWindow frmDoYouWantToClearStudentTracks;
         private ProfileSelectionWindow frmWmaProfileSelection;
         private OpenStreamWindow frmOpenStreamWindow;
+        private WhiteBoardWindow frmWhiteBoard;
         private GroupMessageWindow GroupMemberWindow;
         private BookmarkNameWindowControl BookmarkNameWindowControl;
         private Instructions frmInstructions;

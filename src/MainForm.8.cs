@@ -29,7 +29,7 @@ namespace StudentApplication
                 {
                     menuItem3_Click(sender, e);
                 }
-                else if (answer != DialogResult.No)
+                if (answer != DialogResult.No && sM.FileChanged)
                 {
                     return;
                 }
@@ -235,7 +235,12 @@ namespace StudentApplication
 
         private void menuItem23_Click(object sender, EventArgs e)
         {
-            Logger.LoggerClient.Log.LogInformation("Student_main", "Whiteboard is not part of this module.");
+            if (frmWhiteBoard == null || frmWhiteBoard.IsDisposed)
+            {
+                frmWhiteBoard = new WhiteBoardWindow(menuItem23.Text);
+                frmWhiteBoard.Show(this);
+            }
+            frmWhiteBoard.BringToFront();
         }
 
         private void menuConnectTo_Click(object sender, EventArgs e)

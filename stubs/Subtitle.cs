@@ -84,7 +84,7 @@ namespace Subtitle
             }
         }
 
-        /// <summary>The lines of the grid as subtitle annotations (rows without a valid start are skipped).</summary>
+        /// <summary>The lines of the grid as annotations of the type each was loaded with, new ones as subtitles (rows without a valid start are skipped).</summary>
         public List<IPlayerAnnotation> GetLines()
         {
             List<IPlayerAnnotation> lines = new List<IPlayerAnnotation>();
@@ -95,7 +95,7 @@ namespace Subtitle
                     continue;
                 }
                 long.TryParse(Convert.ToString(row.Cells[1].Value), NumberStyles.Integer, CultureInfo.InvariantCulture, out long duration);
-                lines.Add(new PlayerAnnotation(TAnnotationType.Subtitle, start, duration, Convert.ToString(row.Cells[2].Value) ?? ""));
+                lines.Add(new PlayerAnnotation(row.Tag is TAnnotationType type ? type : TAnnotationType.Subtitle, start, duration, Convert.ToString(row.Cells[2].Value) ?? ""));
             }
             lines.Sort((a, b) => a.Position.CompareTo(b.Position));
             return lines;
@@ -124,7 +124,7 @@ namespace Subtitle
             {
                 if (a != null && (a.Type == TAnnotationType.Subtitle || a.Type == TAnnotationType.ReadingAid))
                 {
-                    grid.Rows.Add(a.Position.ToString(CultureInfo.InvariantCulture), a.Duration.ToString(CultureInfo.InvariantCulture), a.Data);
+                    grid.Rows[grid.Rows.Add(a.Position.ToString(CultureInfo.InvariantCulture), a.Duration.ToString(CultureInfo.InvariantCulture), a.Data)].Tag = a.Type;
                 }
             }
             savedLines = describe(GetLines());

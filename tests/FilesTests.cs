@@ -164,6 +164,18 @@ namespace StudentApplication.Tests
         });
 
         [Fact]
+        public void NewKeepsTheRecordingWhenSaveAsIsCancelled() => With(form =>
+        {
+            Press(form, PropertyType.playerspeak);
+            Pump(60);
+            Press(form, PropertyType.playerstop);
+            long length = Player(form).Length;
+            Run(form, "menuItem1_Click", Reply(DialogResult.Yes), Answer(true, f => All(f).OfType<Button>().First(b => b.Text == "Cancel").PerformClick()));
+            Assert.True(length > 0 && Changed(form));
+            Assert.Equal(length, Player(form).Length);
+        });
+
+        [Fact]
         public void OpenMmsStreamOpensTheAddressOnOkOnly() => With(form =>
         {
             Run(form, "menuItemOpenMMS_Click", Reply(DialogResult.OK, "mms://127.0.0.1/lesson"));

@@ -107,7 +107,7 @@ namespace StudentApplication.Tests
                 Assert.Equal(1, updates);
                 Assert.Equal("Loading subtitles...", waitPopup(form).Controls[0].Text);
                 Assert.False(waitPopup(form).Visible);
-                Assert.Equal(new[] { "Text 0+0: keep", "Subtitle 200+300: aid", "Subtitle 1000+500: Hello" }, annotations(form));
+                Assert.Equal(new[] { "Text 0+0: keep", "ReadingAid 200+300: aid", "Subtitle 1000+500: Hello" }, annotations(form));
 
                 view.Close();
                 Assert.Equal(false, command(form, CommandType.Subtitle));

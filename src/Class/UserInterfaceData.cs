@@ -51,9 +51,9 @@ namespace StudentApplication.Class
             {
                 FeatureMapTable[i] = 1L << i;
             }
-            // The student module: everything but DIM/MAA files, CD and DVD drives, the whiteboard,
+            // The student module: everything but DIM/MAA files, CD and DVD drives,
             // licence input and the study1280 variants.
-            foreach (int feature in new[] { 1, 2, 4, 5, 6, 8, 9, 10, 13, 14, 15, 16, 17, 18, 21, 24, 25, 26, 27 })
+            foreach (int feature in new[] { 1, 2, 4, 5, 6, 8, 9, 10, 13, 14, 15, 16, 17, 18, 19, 21, 24, 25, 26, 27 })
             {
                 FeatureSystem |= FeatureMapTable[feature];
             }
