@@ -130,7 +130,7 @@ namespace StudentApplication
         {
             SetStyle(ControlStyles.SupportsTransparentBackColor, true);
             statusLabel.Dock = DockStyle.Top;
-            statusLabel.Height = 22;
+            statusLabel.Height = 15;
             errorLabel.Dock = DockStyle.Fill;
             errorLabel.ForeColor = System.Drawing.Color.Firebrick;
             Controls.Add(errorLabel);
