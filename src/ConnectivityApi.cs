@@ -94,7 +94,6 @@ namespace StudentApplication
         private string myName = "";
         private string myPosition = "";
         private string context = "";
-        private string logFolder;
 
         public ConnectivityApi(string logIdPrefix)
         {
@@ -103,12 +102,9 @@ namespace StudentApplication
             stm.ConnectionChanged += stm_ConnectionChanged;
         }
 
-        private object parent;
-
         public object Parent
         {
-            get { return parent; }
-            set { parent = value; }
+            set { }
         }
 
         public bool IsConnected
@@ -120,7 +116,6 @@ namespace StudentApplication
 
         public void Init(Form main, bool logWriting, string logFolder)
         {
-            this.logFolder = logFolder;
             if (logWriting)
             {
                 Directory.CreateDirectory(logFolder);
@@ -141,7 +136,7 @@ namespace StudentApplication
 
         public void InitMixer(string name)
         {
-            mixer = new MixerControl.Mixer(name);
+            mixer = new MixerControl.Mixer();
             mixer.VolumeChanged += (s, e) => { if (EventMixerVolume != null) EventMixerVolume(this, e); };
             mixer.SidetoneChanged += (s, e) => { if (EventMixerSidetone != null) EventMixerSidetone(this, e); };
             mixer.AudioDeviceEvent += (s, e) => { if (EventMixerAudioDeviceEvent != null) EventMixerAudioDeviceEvent(this, e); };
@@ -434,7 +429,7 @@ namespace StudentApplication
         private void raisePlayer(PlayerCallbackEventHandler handler)
         {
             if (handler != null)
-                handler(this, new PlayerCallbackEventArgs(player.State, player.Position, player.Length, player.FileName));
+                handler(this, new PlayerCallbackEventArgs(player.State, player.Position, player.Length));
         }
 
         public void SetUpdatePositionInterval(int interval)

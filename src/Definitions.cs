@@ -60,21 +60,19 @@ namespace StudentApplication
     }
 
     /// <summary>
-    /// One report of the player: its state, position and length in milliseconds and the open file.
+    /// One report of the player: its state, position and length in milliseconds.
     /// </summary>
     public class PlayerCallbackEventArgs : EventArgs
     {
         private readonly PlayerEngine.PlayerState state;
         private readonly long position;
         private readonly long length;
-        private readonly string fileName;
 
-        public PlayerCallbackEventArgs(PlayerEngine.PlayerState state, long position, long length, string fileName)
+        public PlayerCallbackEventArgs(PlayerEngine.PlayerState state, long position, long length)
         {
             this.state = state;
             this.position = position;
             this.length = length;
-            this.fileName = fileName;
         }
 
         public PlayerEngine.PlayerState State
@@ -90,11 +88,6 @@ namespace StudentApplication
         public long Length
         {
             get { return length; }
-        }
-
-        public string FileName
-        {
-            get { return fileName; }
         }
     }
 

@@ -165,7 +165,6 @@ namespace StudentApplication
         private string currentFileName;
         private Point dragOffset;
         private bool dragging;
-        private Thread windowsNamerThread;
 
         public event Subtitle.AnnotationsUpdatedHandler OnAnnotationsUpdated;
         public event Subtitle.AnnotationListCompleteHandler OnAnnotationListComplete;
@@ -301,7 +300,7 @@ namespace StudentApplication
             uiData.AudioGraphShowing = readAudioGraphState();
             SetMFFAssociation();
             SetSTXTAssociation();
-            windowsNamerThread = new Thread(WindowsNamerThread);
+            Thread windowsNamerThread = new Thread(WindowsNamerThread);
             windowsNamerThread.IsBackground = true;
             windowsNamerThread.Start();
 

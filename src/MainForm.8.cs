@@ -574,7 +574,6 @@ namespace StudentApplication
                     ShowInstuctionsWindow(rtfFile, annotation.Closable);
                     break;
                 case TAnnotationType.HTML:
-                    bHandleHtmlAnnotationEvent = true;
                     showExerciseWindow(annotation.Data);
                     break;
                 case TAnnotationType.Bookmark:
@@ -943,7 +942,7 @@ namespace StudentApplication
             settingsWindowRemove();
         }
 
-        private void ButtonAreaControl1_EventButtonarea(object sender, ButtonAreaEventArgs e)
+        private void ButtonAreaControl1_EventButtonarea(object sender, EventArgs e)
         {
             messageWindowToTutorShow();
         }

@@ -84,8 +84,6 @@ namespace ContentWindow
             Controls.Add(labelTitle);
         }
 
-        public string FileName { get; protected set; }
-
         /// <summary>Writes the answers to a temporary .html file and asks the owner to save it.</summary>
         public string SaveAnswers()
         {
@@ -136,12 +134,9 @@ namespace ContentWindow
     {
         public ExerciseForm(bool designMode, Form owner, DockHelper.FormDockHelper.DockLocation where)
         {
-            DesignMode = designMode;
             new DockHelper.FormDockHelper(this, owner, where);
             textAnswers.ReadOnly = designMode;
         }
-
-        public new bool DesignMode { get; }
     }
 }
 
@@ -167,7 +162,6 @@ namespace ContentWindow2
             {
                 path = path.Replace('\\', Path.DirectorySeparatorChar);
             }
-            FileName = path;
             eExerciseChanged += () => changed = true;
             m_SavingFinished += () => changed = false;
             Load += (s, e) => ShowContent(Path.GetFileName(Path.GetDirectoryName(path)), describe(path));

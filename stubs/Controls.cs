@@ -104,19 +104,7 @@ namespace CMCCommon
 
     public enum ControlAreaCommand { DisableCallButton, DisableChatButton, EnableCallButton, EnableChatButton }
 
-    public enum ButtonAreaButton { Call, Chat }
-
-    public class ButtonAreaEventArgs : EventArgs
-    {
-        public ButtonAreaEventArgs(ButtonAreaButton button)
-        {
-            Button = button;
-        }
-
-        public ButtonAreaButton Button { get; }
-    }
-
-    public delegate void ButtonareaEventHandler(object sender, ButtonAreaEventArgs e);
+    public delegate void ButtonareaEventHandler(object sender, EventArgs e);
 
     public class ButtonArea : UserControl
     {
@@ -134,8 +122,8 @@ namespace CMCCommon
             Controls.Add(buttonChat);
             Controls.Add(buttonCall);
             Size = new Size(160, 30);
-            buttonCall.Click += (s, e) => EventButtonarea?.Invoke(this, new ButtonAreaEventArgs(ButtonAreaButton.Call));
-            buttonChat.Click += (s, e) => EventButtonarea?.Invoke(this, new ButtonAreaEventArgs(ButtonAreaButton.Chat));
+            buttonCall.Click += (s, e) => EventButtonarea?.Invoke(this, e);
+            buttonChat.Click += (s, e) => EventButtonarea?.Invoke(this, e);
         }
 
         public void SetCommand(ControlAreaCommand c)
@@ -167,7 +155,6 @@ namespace ButtonControl
         private Image buttonImage;
         private Image image;
         private string buttonText = "";
-        private string tooltip = "";
 
         public event MyEventHandler EventButton;
 
@@ -180,20 +167,17 @@ namespace ButtonControl
 
         public Image ButtonImage
         {
-            get { return buttonImage; }
             set { buttonImage = value; Invalidate(); }
         }
 
         public string ButtonText
         {
-            get { return buttonText; }
             set { buttonText = value ?? ""; Invalidate(); }
         }
 
         public string Tooltip
         {
-            get { return tooltip; }
-            set { tooltip = value ?? ""; toolTip.SetToolTip(this, tooltip); }
+            set { toolTip.SetToolTip(this, value ?? ""); }
         }
 
         public Image Image

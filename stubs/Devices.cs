@@ -40,17 +40,14 @@ namespace MixerControl
         public event EventHandler<SidetoneChangedEventArgs> SidetoneChanged;
         public event EventHandler AudioDeviceEvent;
 
-        public Mixer(string name)
+        public Mixer()
         {
-            Name = name;
             foreach (StudyAudioDevice d in Enum.GetValues(typeof(StudyAudioDevice)))
             {
                 volumes[d] = 0.75;
             }
             RecordingSource = StudyAudioDevice.Microphone;
         }
-
-        public string Name { get; }
 
         public StudyAudioDevice RecordingSource { get; private set; }
 

@@ -24,8 +24,6 @@ namespace Win32Security
 
     public class License
     {
-        public string ProductCode { get; }
-        public string ContentKey { get; }
     }
 
     public static class ProductCodes
@@ -58,11 +56,7 @@ namespace DRM
 
         public static string[] GetContentKeys(License[] l, string[] codes)
         {
-            if (l == null || codes == null)
-            {
-                return new string[0];
-            }
-            return Array.ConvertAll(Array.FindAll(l, x => x != null && Array.IndexOf(codes, x.ProductCode) >= 0), x => x.ContentKey);
+            return new string[0];
         }
 
         public static bool Activate(string productCode)

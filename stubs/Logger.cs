@@ -27,10 +27,6 @@ namespace Logger.LoggerClient
         private static readonly object sync = new object();
         private static int sessionId = -1;
 
-        private Log()
-        {
-        }
-
         public static void LogInformation(string tag, string msg) { write("INFO", tag, msg); }
         public static void LogInformation(string tag, string[] msg) { write("INFO", tag, join(msg)); }
         public static void LogInformation(string msg) { write("INFO", "Student_main", msg); }

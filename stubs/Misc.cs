@@ -14,10 +14,6 @@ namespace StudentLocalization
         private readonly Dictionary<string, string> strings = new Dictionary<string, string>(StringComparer.Ordinal);
         private string culture = "";
 
-        public Localization()
-        {
-        }
-
         public string Culture
         {
             set { culture = value ?? ""; }

@@ -41,16 +41,10 @@ namespace NCommon
 
     public class MediaDriveCD
     {
-        public MediaDriveCD()
-        {
-        }
     }
 
     public class MediaDvdDrive
     {
-        public MediaDvdDrive()
-        {
-        }
     }
 
     public class Globals

@@ -44,7 +44,6 @@ namespace PlayerControl
         private readonly Dictionary<int, string> bookmarkNames = new Dictionary<int, string>();
         private readonly Dictionary<int, long> bookmarkPositions = new Dictionary<int, long>();
         private readonly Dictionary<CommandType, object> commands = new Dictionary<CommandType, object>();
-        private readonly Dictionary<ControlType, string[]> tooltips = new Dictionary<ControlType, string[]>();
         private long length;
         private long position;
 
@@ -88,7 +87,6 @@ namespace PlayerControl
 
         public void SetTooltip(ControlType c, string normal, string pause, string disabled)
         {
-            tooltips[c] = new[] { normal, pause, disabled };
             Control target = c == ControlType.Speak ? buttonRecord : buttonSources[(int)c - 1];
             toolTip.SetToolTip(target, target.Enabled ? normal : disabled);
         }
@@ -98,7 +96,6 @@ namespace PlayerControl
             switch (p)
             {
                 case PropertyType.Bookmark: return bookmarkNames.TryGetValue(index, out string name) ? name : "";
-                case PropertyType.BookmarkPosition: return GetPropertyLong(p, index).ToString(CultureInfo.InvariantCulture);
                 case PropertyType.FileName: return labelFile.Text;
                 case PropertyType.State: return labelState.Text;
                 case PropertyType.Length: return length.ToString(CultureInfo.InvariantCulture);
@@ -112,8 +109,6 @@ namespace PlayerControl
             switch (p)
             {
                 case PropertyType.BookmarkPosition: return bookmarkPositions.TryGetValue(index, out long pos) ? pos : 0;
-                case PropertyType.Length: return length;
-                case PropertyType.Position: return position;
                 default: return 0;
             }
         }

@@ -92,7 +92,6 @@ namespace StateManagerApi
 
     public interface IStateManager
     {
-        bool Connected { get; }
     }
 
     public class StateManagerClient : IStateManager
@@ -109,10 +108,6 @@ namespace StateManagerApi
 
         // Set when the program logs (/LOG): the lines sent and received go to a day log file there.
         public string LogFolder;
-
-        public StateManagerClient()
-        {
-        }
 
         public bool Connected => connected;
 

@@ -262,10 +262,10 @@ namespace StudentApplication.Tests
             Call(form, "BookmarkNameWindowControl_EventButton", Get(form, "BookmarkNameWindowControl"), new PopupButtonEventArgs(PopupButton.Ok, "intro"));
             Pump();
             Assert.Null(Get(form, "BookmarkNameWindowControl"));
-            Assert.Equal("intro 1200", Shown(form, PropertyType.Bookmark) + " " + Shown(form, PropertyType.BookmarkPosition));
+            Assert.Equal("intro", Shown(form, PropertyType.Bookmark));
             IPlayerAnnotation mark = Annotations(form, TAnnotationType.Bookmark).Single();
             Assert.Equal("intro 1200", mark.Data + " " + mark.Position);
-            Call(form, "cApi_ConnnectivityEventsPlayer", form, new PlayerCallbackEventArgs(PlayerEngine.PlayerState.Recording, 500, 4000, "x"));
+            Call(form, "cApi_ConnnectivityEventsPlayer", form, new PlayerCallbackEventArgs(PlayerEngine.PlayerState.Recording, 500, 4000));
             Assert.Equal("Recording 500 4000", Shown(form, PropertyType.State) + " " + Shown(form, PropertyType.Position) + " " + Shown(form, PropertyType.Length));
         });
 

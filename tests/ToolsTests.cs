@@ -84,7 +84,7 @@ namespace StudentApplication.Tests
             finally
             {
                 Thread.CurrentThread.CurrentUICulture = culture;
-                File.Delete(Field<DataReader>(form, "myDataReader").FilePath);
+                File.Delete(Field<string>(Field<DataReader>(form, "myDataReader"), "filePath"));
                 AppHarness.Close(form);
                 if (again != null)
                     AppHarness.Close(again);
@@ -284,7 +284,7 @@ namespace StudentApplication.Tests
             finally
             {
                 Thread.CurrentThread.CurrentUICulture = culture;
-                File.Delete(Field<DataReader>(form, "myDataReader").FilePath);
+                File.Delete(Field<string>(Field<DataReader>(form, "myDataReader"), "filePath"));
                 AppHarness.Close(form);
             }
         }

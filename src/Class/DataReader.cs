@@ -41,11 +41,6 @@ namespace StudentApplication.Class
             this.logIdPrefix = logIdPrefix;
         }
 
-        public string FilePath
-        {
-            get { return filePath; }
-        }
-
         public void Open(string dataPath, string fileName, string regMainPath, string regSubPath, string postfix)
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), dataPath.Trim('\\', '/'));
