@@ -699,7 +699,16 @@ namespace StudentApplication
         /// </summary>
         private void hiddenMenu_Click(object sender, MouseEventArgs e)
         {
-            if (e.Button != MouseButtons.Right || config == null || !config.AdminUser)
+            if (e.Button != MouseButtons.Right)
+            {
+                return;
+            }
+            adminSettingsWindowShow();
+        }
+
+        private void adminSettingsWindowShow()
+        {
+            if (config == null || !config.AdminUser)
             {
                 return;
             }

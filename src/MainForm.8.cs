@@ -224,6 +224,11 @@ namespace StudentApplication
             settingsWindowShow();
         }
 
+        private void menuItem22_Click(object sender, EventArgs e)
+        {
+            adminSettingsWindowShow();
+        }
+
         private void menuItem15_Click(object sender, EventArgs e)
         {
             personaldataWindowShow(new GUIMessages.Message(GUIMessages.Message.MessageTypes.PersonalData, ""));

@@ -205,6 +205,7 @@ namespace StudentApplication
             // 
             menuItem22.Index = 0;
             menuItem22.Text = "Settings";
+            menuItem22.Click += new System.EventHandler(this.menuItem22_Click);
             // 
             // menuItem24
             // 

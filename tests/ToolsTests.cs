@@ -92,6 +92,36 @@ namespace StudentApplication.Tests
         }
 
         [Fact]
+        public void AdminSettingsFromTheToolsMenuKeepsTheTutorSelectionOnOk()
+        {
+            MainForm form = AppHarness.Start();
+            AdminSettingsWindow shown = null;
+            var answer = new System.Windows.Forms.Timer { Interval = 50 };
+            answer.Tick += (s, e) =>
+            {
+                shown = Application.OpenForms.OfType<AdminSettingsWindow>().FirstOrDefault(f => f.Visible);
+                if (shown == null) return;
+                answer.Stop();
+                Field<CheckBox>(shown, "tutorSelectionCheck").Checked = !Field<CheckBox>(shown, "tutorSelectionCheck").Checked;
+                Click(shown, "okButton");
+            };
+            try
+            {
+                bool before = (bool)AppHarness.Call(form, "readTutorSelection");
+                answer.Start();
+                Field<MenuItem>(form, "menuItem22").PerformClick();
+                Assert.Equal("Administrator settings", shown.Text);
+                Assert.Equal(!before, AppHarness.Call(form, "readTutorSelection"));
+                Assert.Null(AppHarness.Get(form, "frmAdminSettings"));
+            }
+            finally
+            {
+                answer.Dispose();
+                AppHarness.Close(form);
+            }
+        }
+
+        [Fact]
         public void PersonalDataApplyStoresNameAndPositionAndCancelCloses()
         {
             MainForm form = AppHarness.Start();
