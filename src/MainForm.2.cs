@@ -97,9 +97,9 @@ namespace StudentApplication
                     cApi.VerifyAudioDevices(audioVerifyAudioDevicesCallback);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // ignore exceptions
+                Logger.LoggerClient.Log.LogError("Student_main", "Re-initializing mixer caused exception: " + ex.Message);
             }
             finally
             {
@@ -551,6 +551,7 @@ namespace StudentApplication
                 // recorded a destination file.
                 notifyIcon1.Icon = new System.Drawing.Icon(GetObfuscatedResource("Icons.StudUpdate.ico"));
                 notifyIcon1.Text = rm.GetString("notifyNewVersion");
+                notifyIcon1.Click -= new EventHandler(notifyIcon1_Click);
                 notifyIcon1.Click += new EventHandler(notifyIcon1_Click);
 
                 ShowUpdateRequest();

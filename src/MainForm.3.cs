@@ -108,8 +108,8 @@ namespace StudentApplication
                             o = myDataReader.Get(DataReader.ReaderDataType.SaveChannel);
                             String userChannel = rm.GetString("swMono");
                             // Only a stored value equal to the string "2" selects stereo; every
-                            // other value shows mono.
-                            if (o.Equals("2")) userChannel = rm.GetString("swStereo");
+                            // other value, or none, shows mono.
+                            if ("2".Equals(o)) userChannel = rm.GetString("swStereo");
                             settingsControlWindow.SetProperty(SettingsWindowPropertyType.SelectedChannel, Convert.ToString(userChannel));
                         }
                     }
@@ -357,6 +357,7 @@ namespace StudentApplication
                 }
                 resourceKeyPath.SetValue("Culture", culture.ToString());
                 resourceKeyPath.Flush();
+                resourceKeyPath.Close();
 
                 resourceKeyPath = Registry.CurrentUser.OpenSubKey(CMCCommon.CMCCommonDefs.GetSharedComponentsRegistryRoot(), true);
                 resourceKeyPath.SetValue("Culture", culture.ToString());
@@ -379,13 +380,12 @@ namespace StudentApplication
             String culture = null;
             if (myDataReader != null)
             {
-                 // Convert.ToString turns a null stored value into an empty string, not null. So
-                 // the brand default below only applies when there is no reader, and an empty name
-                 // goes to the CultureInfo constructor unchanged.
+                 // Convert.ToString turns a null stored value into an empty string, not null, so
+                 // an empty name also takes the brand default below.
                  culture = Convert.ToString(myDataReader.Get(DataReader.ReaderDataType.Culture));
             }
 
-            if (culture == null)
+            if (String.IsNullOrEmpty(culture))
                 culture = Brand.Brand.DefaultCulture;
 
             try
@@ -473,7 +473,9 @@ namespace StudentApplication
                 // does not force the block on; it only falls through to the per-user value below.
                 // A missing key makes OpenSubKey return null, the GetValue call then throws, and
                 // the empty catch leads to the same fallback.
-                Object o = Registry.LocalMachine.OpenSubKey(@"Software\WOW6432Node\Pridelio\Study\Student\Settings", false).GetValue("NoExit");
+                RegistryKey settingsKey = Registry.LocalMachine.OpenSubKey(@"Software\WOW6432Node\Pridelio\Study\Student\Settings", false);
+                Object o = settingsKey.GetValue("NoExit");
+                settingsKey.Close();
 
                 if (o is Int32)
                     if ((Int32)o == 0)

@@ -824,10 +824,12 @@ namespace StudentApplication
 			if (setup == null)
 				return false;
 
-			if (setup.SubKeyCount == 0)
+			string[] setupKeyNames = setup.GetSubKeyNames();
+			setup.Close();
+			if (setupKeyNames.Length == 0)
 				return false;
 
-			foreach(string setupKeyName in setup.GetSubKeyNames())
+			foreach(string setupKeyName in setupKeyNames)
 			{
 				Microsoft.Win32.RegistryKey setupKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey((String)CMCCommon.CMCCommonDefs.GetBrandRegistryRoot() + @"\Voices\Setup\" + setupKeyName, false);
 				if (setupKey != null)
@@ -836,6 +838,7 @@ namespace StudentApplication
 					// whose vtype equals the requested number also matches, and the first match
 					// wins.
 					int voiceType = Convert.ToInt32(setupKey.GetValue("vtype", -1));
+					setupKey.Close();
 					if (vtype == VoiceVType.Ivona && voiceType == -1)
 						return true;
 					if ((int)vtype == voiceType)

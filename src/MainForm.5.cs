@@ -498,18 +498,15 @@ namespace StudentApplication
                 if (registryKey2 != null)
                 {
                     result = registryKey2.GetValue(keyName, keyDefaultValue);
-                    // With a null keyDefaultValue this line throws. The catch then returns the
-                    // value GetValue already stored in result, so a null default still yields the
-                    // registry value.
-                    Log.LogInformation("Student_main", "readRegistry: " + keyName + " default value would be " + keyDefaultValue.ToString());
-                    Log.LogInformation("Student_main", "readRegistry: " + keyName + " = " + result.ToString());
+                    Log.LogInformation("Student_main", "readRegistry: " + keyName + " default value would be " + keyDefaultValue);
+                    Log.LogInformation("Student_main", "readRegistry: " + keyName + " = " + result);
                     registryKey2.Close();
                 }
                 else
                 {
                     Log.LogInformation("Student_main", "readRegistry: " + keyName + " settingsSubkey == null");
                     result = keyDefaultValue;
-                    Log.LogInformation("Student_main", "readRegistry: " + keyName + " default value would be " + result.ToString());
+                    Log.LogInformation("Student_main", "readRegistry: " + keyName + " default value would be " + result);
                 }
                 registryKey.Close();
             }
@@ -657,6 +654,7 @@ namespace StudentApplication
                 EventLog eventLog = new EventLog();
                 eventLog.Source = text;
                 eventLog.WriteEntry(eventStr, EventLogEntryType.Information);
+                eventLog.Dispose();
             }
             catch
             {
@@ -668,7 +666,8 @@ namespace StudentApplication
         /// Returns 0 when startup should continue and 6 when this instance has handed off and
         /// should stop. The branches run in order and each can overwrite the result. With kill and
         /// replace both set, the result is 0, so startup continues once the old process exits. If a
-        /// file is also passed, the result goes back to 6.
+        /// file is also passed and a window of the running instance was found, the result goes
+        /// back to 6.
         /// </summary>
         private static int parameterPassing(string startupLogString, MainParameters mParams)
         {
@@ -717,7 +716,7 @@ namespace StudentApplication
                 }
                 result = 0;
             }
-            if (mParams.ArgumentFile.Length > 0)
+            if (mParams.ArgumentFile.Length > 0 && wHandle != IntPtr.Zero)
             {
                 Log.LogInformation("Student_main", "Student: Passing file as a parameter to existing instance: " + mParams.ArgumentFile.ToString());
                 // The path goes as UTF-16 with no terminator, and cbData is the byte count. For
@@ -802,6 +801,10 @@ namespace StudentApplication
                 {
                     result = true;
                 }
+                windowsIdentity.Dispose();
+                windowsIdentity2.Dispose();
+                CloseHandle(ownTokenHandle);
+                CloseHandle(otherTokenHandle);
             }
             return result;
         }

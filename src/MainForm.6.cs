@@ -226,6 +226,7 @@ namespace StudentApplication {
                 RegistryKey programKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(installerKey, false);
 
                 object obj = programKey.GetValue("IsTutorPlayer");
+                programKey.Close();
                 // Only a DWORD value of 1 counts. A string "1" is not an int and is ignored.
                 if (obj is int && ((int)obj == 1))
                     return true;
@@ -285,6 +286,8 @@ namespace StudentApplication {
                     classesKey.DeleteSubKey("Mff\\shell\\open\\command");
                 }
                 catch { }
+                if (classesKey != null)
+                    classesKey.Close();
             }
             catch (Exception e)
             {
