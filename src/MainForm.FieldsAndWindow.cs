@@ -27,28 +27,28 @@ namespace StudentApplication
         private System.Windows.Forms.ContextMenu toolsMenu;
         private System.Windows.Forms.ContextMenu helpMenu;
         private System.Windows.Forms.ContextMenu notifyIconContextMenu;
-        private System.Windows.Forms.MenuItem menuItem1;
-        private System.Windows.Forms.MenuItem menuItem2;
-        private System.Windows.Forms.MenuItem menuItem3;
-        private System.Windows.Forms.MenuItem menuItem4;
-        private System.Windows.Forms.MenuItem menuItem5;
-        private System.Windows.Forms.MenuItem menuItem6;
-        private System.Windows.Forms.MenuItem menuItem7;
-        private System.Windows.Forms.MenuItem menuItem8;
-        private System.Windows.Forms.MenuItem menuItem9;
-        private System.Windows.Forms.MenuItem menuItem10;
-        private System.Windows.Forms.MenuItem menuItem11;
-        private System.Windows.Forms.MenuItem menuItem12;
-        private System.Windows.Forms.MenuItem menuItem13;
-        private System.Windows.Forms.MenuItem menuItem14;
-        private System.Windows.Forms.MenuItem menuItem15;
-        private System.Windows.Forms.MenuItem menuItem18;
-        private System.Windows.Forms.MenuItem menuItem21;
-        private System.Windows.Forms.MenuItem menuItem22;
-        private System.Windows.Forms.MenuItem menuItem23;
-        private System.Windows.Forms.MenuItem menuItem24;
-        private System.Windows.Forms.MenuItem menuItem25;
-        private System.Windows.Forms.MenuItem menuItem26;
+        private System.Windows.Forms.MenuItem menuItemNew;
+        private System.Windows.Forms.MenuItem menuItemOpen;
+        private System.Windows.Forms.MenuItem menuItemSave;
+        private System.Windows.Forms.MenuItem menuItemAudioWizard;
+        private System.Windows.Forms.MenuItem menuItemHelp;
+        private System.Windows.Forms.MenuItem menuItemExit;
+        private System.Windows.Forms.MenuItem menuItemAbout;
+        private System.Windows.Forms.MenuItem menuItemReturnHomework;
+        private System.Windows.Forms.MenuItem menuItemSaveAs;
+        private System.Windows.Forms.MenuItem menuItemClearStudentTracks;
+        private System.Windows.Forms.MenuItem menuItemFileSeparator;
+        private System.Windows.Forms.MenuItem menuItemSettings;
+        private System.Windows.Forms.MenuItem menuItemTrayShow;
+        private System.Windows.Forms.MenuItem menuItemTrayExit;
+        private System.Windows.Forms.MenuItem menuItemPersonalData;
+        private System.Windows.Forms.MenuItem menuItemAudioLineIn;
+        private System.Windows.Forms.MenuItem menuItemAdmin;
+        private System.Windows.Forms.MenuItem menuItemAdminSettings;
+        private System.Windows.Forms.MenuItem menuItemWhiteBoard;
+        private System.Windows.Forms.MenuItem menuItemAdminLicense;
+        private System.Windows.Forms.MenuItem menuItemOpenStream;
+        private System.Windows.Forms.MenuItem menuItemTutorSelection;
         private System.Windows.Forms.MenuItem menuChangeServer;
         private System.Windows.Forms.MenuItem menuConnectTo;
         private System.Windows.Forms.MenuItem menuDisconnect;
@@ -364,22 +364,22 @@ namespace StudentApplication
             // The texts changed the label widths: move the labels along the chain again.
             toolsLabel.Location = new Point(fileLabel.Right, fileLabel.Top);
             helpLabel.Location = new Point(toolsLabel.Right, fileLabel.Top);
-            menuItem1.Text = rm.GetString("menuNew");
-            menuItem2.Text = rm.GetString("menuOpen");
-            menuItem25.Text = rm.GetString("menuOpenStream");
-            menuItem3.Text = rm.GetString("menuSave");
-            menuItem9.Text = rm.GetString("menuSaveAs");
-            menuItem8.Text = rm.GetString("menuReturnHomework");
-            menuItem10.Text = rm.GetString("menuClearStudentTracks");
-            menuItem6.Text = rm.GetString("menuExit");
-            menuItem26.Text = rm.GetString("menuTutorSelection");
-            menuItem4.Text = rm.GetString("menuAudioWizard");
-            menuItem12.Text = rm.GetString("menuSettings");
-            menuItem15.Text = rm.GetString("menuPersonalData");
-            menuItem5.Text = rm.GetString("menuHelpItem");
-            menuItem7.Text = rm.GetString("menuAbout");
-            menuItem13.Text = rm.GetString("menuShow");
-            menuItem14.Text = rm.GetString("menuExit");
+            menuItemNew.Text = rm.GetString("menuNew");
+            menuItemOpen.Text = rm.GetString("menuOpen");
+            menuItemOpenStream.Text = rm.GetString("menuOpenStream");
+            menuItemSave.Text = rm.GetString("menuSave");
+            menuItemSaveAs.Text = rm.GetString("menuSaveAs");
+            menuItemReturnHomework.Text = rm.GetString("menuReturnHomework");
+            menuItemClearStudentTracks.Text = rm.GetString("menuClearStudentTracks");
+            menuItemExit.Text = rm.GetString("menuExit");
+            menuItemTutorSelection.Text = rm.GetString("menuTutorSelection");
+            menuItemAudioWizard.Text = rm.GetString("menuAudioWizard");
+            menuItemSettings.Text = rm.GetString("menuSettings");
+            menuItemPersonalData.Text = rm.GetString("menuPersonalData");
+            menuItemHelp.Text = rm.GetString("menuHelpItem");
+            menuItemAbout.Text = rm.GetString("menuAbout");
+            menuItemTrayShow.Text = rm.GetString("menuShow");
+            menuItemTrayExit.Text = rm.GetString("menuExit");
             updatePlayerTexts(playerControlType.Speak);
             updatePlayerTexts(playerControlType.Record);
             setStatusConnectedDisconnected();
@@ -397,7 +397,7 @@ namespace StudentApplication
         {
             Logger.LoggerClient.Log.LogInformation("Student_main", "featureLaunch " + features.ToString("X"));
             menuItemOpenMMS.Visible = InThisModule(moduleFeatureTypes.openStream);
-            menuItem25.Visible = InThisModule(moduleFeatureTypes.openStream);
+            menuItemOpenStream.Visible = InThisModule(moduleFeatureTypes.openStream);
         }
 
         private static bool stringToBoolean(string value)
@@ -776,20 +776,20 @@ namespace StudentApplication
         {
             PlayerEngine.MediaPlayer player = cApi != null ? cApi.GetPlayerInterface() : null;
             bool connected = cApi != null && cApi.IsConnected;
-            menuItem3.Visible = menuItem9.Visible = InThisModule(moduleFeatureTypes.save);
-            menuItem3.Enabled = menuItem9.Enabled = player != null && player.Length > 0;
-            menuItem25.Visible = menuItemOpenMMS.Visible = InThisModule(moduleFeatureTypes.openStream);
-            menuItem8.Enabled = connected;
-            menuItem10.Enabled = player != null && player.HasStudentTrack;
+            menuItemSave.Visible = menuItemSaveAs.Visible = InThisModule(moduleFeatureTypes.save);
+            menuItemSave.Enabled = menuItemSaveAs.Enabled = player != null && player.Length > 0;
+            menuItemOpenStream.Visible = menuItemOpenMMS.Visible = InThisModule(moduleFeatureTypes.openStream);
+            menuItemReturnHomework.Enabled = connected;
+            menuItemClearStudentTracks.Enabled = player != null && player.HasStudentTrack;
         }
 
         private void settingsMenu_Popup(object sender, EventArgs e)
         {
             bool connected = cApi != null && cApi.IsConnected;
             bool classroom = initialProgramIdentity != (int)StudentProgramMode.SoloProgram || uiData.LiteConnectionModeEnabled;
-            menuItem26.Enabled = connected && readTutorSelection();
-            menuItem23.Visible = InThisModule(moduleFeatureTypes.whiteBoard);
-            menuItem21.Visible = config != null && config.AdminUser;
+            menuItemTutorSelection.Enabled = connected && readTutorSelection();
+            menuItemWhiteBoard.Visible = InThisModule(moduleFeatureTypes.whiteBoard);
+            menuItemAdmin.Visible = config != null && config.AdminUser;
             menuChangeServer.Visible = classroom;
             menuConnectTo.Visible = classroom && !connected;
             menuDisconnect.Visible = classroom && connected;
@@ -800,12 +800,12 @@ namespace StudentApplication
 
         private void helpMenu_Popup(object sender, EventArgs e)
         {
-            menuItem7.Enabled = aboutWindowControl == null;
+            menuItemAbout.Enabled = aboutWindowControl == null;
         }
 
         private void notifyIconContextMenu_Popup(object sender, EventArgs e)
         {
-            menuItem13.Enabled = !Visible || WindowState == FormWindowState.Minimized;
+            menuItemTrayShow.Enabled = !Visible || WindowState == FormWindowState.Minimized;
         }
 
         private void MainForm_KeyDown(object sender, KeyEventArgs e)
@@ -814,16 +814,16 @@ namespace StudentApplication
                 return;
             switch (e.KeyCode)
             {
-                case Keys.N: menuItem1_Click(sender, e); break;
-                case Keys.O: menuItem2_Click(sender, e); break;
-                case Keys.S: menuItem3_Click(sender, e); break;
+                case Keys.N: menuItemNew_Click(sender, e); break;
+                case Keys.O: menuItemOpen_Click(sender, e); break;
+                case Keys.S: menuItemSave_Click(sender, e); break;
             }
         }
 
         private void MainForm_HelpRequested(object sender, HelpEventArgs hlpevent)
         {
             hlpevent.Handled = true;
-            menuItem5_Click(sender, hlpevent);
+            menuItemHelp_Click(sender, hlpevent);
         }
 
         #endregion
@@ -852,14 +852,14 @@ namespace StudentApplication
             Process.Start(new ProcessStartInfo(m_UpdatePackageDestinationFile) { UseShellExecute = true });
         }
 
-        private void menuItem13_Click(object sender, EventArgs e)
+        private void menuItemTrayShow_Click(object sender, EventArgs e)
         {
             toggleHidden(false, true);
         }
 
-        private void menuItem14_Click(object sender, EventArgs e)
+        private void menuItemTrayExit_Click(object sender, EventArgs e)
         {
-            menuItem6_Click(sender, e);
+            menuItemExit_Click(sender, e);
         }
 
         #endregion

@@ -16,7 +16,7 @@ namespace StudentApplication
     {
         #region File menu
 
-        private void menuItem1_Click(object sender, EventArgs e)
+        private void menuItemNew_Click(object sender, EventArgs e)
         {
             if (sM.FileChanged)
             {
@@ -27,7 +27,7 @@ namespace StudentApplication
                 frmDoYouWantToSave = null;
                 if (answer == DialogResult.Yes)
                 {
-                    menuItem3_Click(sender, e);
+                    menuItemSave_Click(sender, e);
                 }
                 if (answer != DialogResult.No && sM.FileChanged)
                 {
@@ -39,7 +39,7 @@ namespace StudentApplication
             sM.FileChanged = false;
         }
 
-        private void menuItem2_Click(object sender, EventArgs e)
+        private void menuItemOpen_Click(object sender, EventArgs e)
         {
             openFileDialog1.Filter = "Media files|*.wav;*.mp3;*.wma;*.mp4;*.avi;*.wmv;*.txt;*.stxt|All files|*.*";
             if (openFileDialog1.ShowDialog(this) == DialogResult.OK)
@@ -48,7 +48,7 @@ namespace StudentApplication
             }
         }
 
-        private void menuItem25_Click(object sender, EventArgs e)
+        private void menuItemOpenStream_Click(object sender, EventArgs e)
         {
             frmOpenStreamWindow = new OpenStreamWindow();
             loadPopUpWindowTexts(PopUpWindowTypes.OpenStreamWindow);
@@ -60,7 +60,7 @@ namespace StudentApplication
             frmOpenStreamWindow = null;
         }
 
-        private void menuItem3_Click(object sender, EventArgs e)
+        private void menuItemSave_Click(object sender, EventArgs e)
         {
             if (currentFileName != null && File.Exists(currentFileName))
             {
@@ -68,7 +68,7 @@ namespace StudentApplication
             }
             else
             {
-                menuItem9_Click(sender, e);
+                menuItemSaveAs_Click(sender, e);
             }
         }
 
@@ -76,7 +76,7 @@ namespace StudentApplication
         /// Save as: the file types the module may save, in the stored sample rate, bits and
         /// channels; a WMA save asks for the profile first.
         /// </summary>
-        private void menuItem9_Click(object sender, EventArgs e)
+        private void menuItemSaveAs_Click(object sender, EventArgs e)
         {
             List<string> filters = new List<string>();
             if (InThisModule(moduleFeatureTypes.saveAsWAV)) filters.Add("WAV|*.wav");
@@ -131,7 +131,7 @@ namespace StudentApplication
             }
         }
 
-        private void menuItem8_Click(object sender, EventArgs e)
+        private void menuItemReturnHomework_Click(object sender, EventArgs e)
         {
             if (frmHomeworkReturnWindow != null && !frmHomeworkReturnWindow.IsDisposed)
             {
@@ -155,7 +155,7 @@ namespace StudentApplication
             }
         }
 
-        private void menuItem10_Click(object sender, EventArgs e)
+        private void menuItemClearStudentTracks_Click(object sender, EventArgs e)
         {
             frmDoYouWantToClearStudentTracks = new WantSaveWindow();
             loadPopUpWindowTexts(PopUpWindowTypes.DoYouWantToClearStudentTracks);
@@ -172,7 +172,7 @@ namespace StudentApplication
         /// <summary>
         /// Exit: blocked by the NoExit setting, the window then goes to the tray.
         /// </summary>
-        private void menuItem6_Click(object sender, EventArgs e)
+        private void menuItemExit_Click(object sender, EventArgs e)
         {
             if (readExitFake())
             {
@@ -183,12 +183,12 @@ namespace StudentApplication
             Exit();
         }
 
-        private void Form1_DragEnter(object sender, DragEventArgs e)
+        private void MainForm_DragEnter(object sender, DragEventArgs e)
         {
             e.Effect = e.Data.GetDataPresent(DataFormats.FileDrop) ? DragDropEffects.Copy : DragDropEffects.None;
         }
 
-        private void Form1_DragDrop(object sender, DragEventArgs e)
+        private void MainForm_DragDrop(object sender, DragEventArgs e)
         {
             string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
             if (files != null && files.Length > 0)
@@ -201,7 +201,7 @@ namespace StudentApplication
 
         #region Tools and Help menus
 
-        private void menuItem26_Click(object sender, EventArgs e)
+        private void menuItemTutorSelection_Click(object sender, EventArgs e)
         {
             frmTutorSelectionWindow = new TutorSelectionWindow();
             loadPopUpWindowTexts(PopUpWindowTypes.TutorSelectionWindow);
@@ -214,36 +214,36 @@ namespace StudentApplication
             frmTutorSelectionWindow = null;
         }
 
-        private void menuItem4_Click(object sender, EventArgs e)
+        private void menuItemAudioWizard_Click(object sender, EventArgs e)
         {
             cApi.VerifyAudioDevices(audioVerifyAudioDevicesCallback);
         }
 
-        private void menuItem12_Click(object sender, EventArgs e)
+        private void menuItemSettings_Click(object sender, EventArgs e)
         {
             settingsWindowShow();
         }
 
-        private void menuItem22_Click(object sender, EventArgs e)
+        private void menuItemAdminSettings_Click(object sender, EventArgs e)
         {
             adminSettingsWindowShow();
         }
 
-        private void menuItem15_Click(object sender, EventArgs e)
+        private void menuItemPersonalData_Click(object sender, EventArgs e)
         {
             personaldataWindowShow(new GUIMessages.Message(GUIMessages.Message.MessageTypes.PersonalData, ""));
         }
 
-        private void menuItem18_Click(object sender, EventArgs e)
+        private void menuItemAudioLineIn_Click(object sender, EventArgs e)
         {
             mixerRecordingLineSelection(MixerControl.StudyAudioDevice.LineIn);
         }
 
-        private void menuItem23_Click(object sender, EventArgs e)
+        private void menuItemWhiteBoard_Click(object sender, EventArgs e)
         {
             if (frmWhiteBoard == null || frmWhiteBoard.IsDisposed)
             {
-                frmWhiteBoard = new WhiteBoardWindow(menuItem23.Text);
+                frmWhiteBoard = new WhiteBoardWindow(menuItemWhiteBoard.Text);
                 frmWhiteBoard.Show(this);
             }
             frmWhiteBoard.BringToFront();
@@ -259,7 +259,7 @@ namespace StudentApplication
             cApi.Close();
         }
 
-        private void menuItem5_Click(object sender, EventArgs e)
+        private void menuItemHelp_Click(object sender, EventArgs e)
         {
             string help = Path.Combine(uiData.ApplicationStartDirectory, "Student.html");
             if (File.Exists(help))
@@ -268,7 +268,7 @@ namespace StudentApplication
                 Logger.LoggerClient.Log.LogInformation("Student_main", "No help file " + help);
         }
 
-        private void menuItem7_Click(object sender, EventArgs e)
+        private void menuItemAbout_Click(object sender, EventArgs e)
         {
             aboutWindowShow();
         }

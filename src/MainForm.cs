@@ -30,31 +30,31 @@ namespace StudentApplication
             components = new System.ComponentModel.Container();
             System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(MainForm));
             fileMenu = new System.Windows.Forms.ContextMenu();
-            menuItem1 = new System.Windows.Forms.MenuItem();
-            menuItem2 = new System.Windows.Forms.MenuItem();
-            menuItem25 = new System.Windows.Forms.MenuItem();
-            menuItem3 = new System.Windows.Forms.MenuItem();
-            menuItem9 = new System.Windows.Forms.MenuItem();
-            menuItem8 = new System.Windows.Forms.MenuItem();
-            menuItem10 = new System.Windows.Forms.MenuItem();
-            menuItem11 = new System.Windows.Forms.MenuItem();
-            menuItem6 = new System.Windows.Forms.MenuItem();
+            menuItemNew = new System.Windows.Forms.MenuItem();
+            menuItemOpen = new System.Windows.Forms.MenuItem();
+            menuItemOpenStream = new System.Windows.Forms.MenuItem();
+            menuItemSave = new System.Windows.Forms.MenuItem();
+            menuItemSaveAs = new System.Windows.Forms.MenuItem();
+            menuItemReturnHomework = new System.Windows.Forms.MenuItem();
+            menuItemClearStudentTracks = new System.Windows.Forms.MenuItem();
+            menuItemFileSeparator = new System.Windows.Forms.MenuItem();
+            menuItemExit = new System.Windows.Forms.MenuItem();
             toolsMenu = new System.Windows.Forms.ContextMenu();
-            menuItem26 = new System.Windows.Forms.MenuItem();
-            menuItem4 = new System.Windows.Forms.MenuItem();
-            menuItem12 = new System.Windows.Forms.MenuItem();
-            menuItem15 = new System.Windows.Forms.MenuItem();
-            menuItem18 = new System.Windows.Forms.MenuItem();
-            menuItem23 = new System.Windows.Forms.MenuItem();
-            menuItem21 = new System.Windows.Forms.MenuItem();
-            menuItem22 = new System.Windows.Forms.MenuItem();
-            menuItem24 = new System.Windows.Forms.MenuItem();
+            menuItemTutorSelection = new System.Windows.Forms.MenuItem();
+            menuItemAudioWizard = new System.Windows.Forms.MenuItem();
+            menuItemSettings = new System.Windows.Forms.MenuItem();
+            menuItemPersonalData = new System.Windows.Forms.MenuItem();
+            menuItemAudioLineIn = new System.Windows.Forms.MenuItem();
+            menuItemWhiteBoard = new System.Windows.Forms.MenuItem();
+            menuItemAdmin = new System.Windows.Forms.MenuItem();
+            menuItemAdminSettings = new System.Windows.Forms.MenuItem();
+            menuItemAdminLicense = new System.Windows.Forms.MenuItem();
             menuChangeServer = new System.Windows.Forms.MenuItem();
             menuConnectTo = new System.Windows.Forms.MenuItem();
             menuDisconnect = new System.Windows.Forms.MenuItem();
             helpMenu = new System.Windows.Forms.ContextMenu();
-            menuItem5 = new System.Windows.Forms.MenuItem();
-            menuItem7 = new System.Windows.Forms.MenuItem();
+            menuItemHelp = new System.Windows.Forms.MenuItem();
+            menuItemAbout = new System.Windows.Forms.MenuItem();
             fileLabel = new System.Windows.Forms.Label();
             toolsLabel = new System.Windows.Forms.Label();
             helpLabel = new System.Windows.Forms.Label();
@@ -68,8 +68,8 @@ namespace StudentApplication
             pictureTitleLogo = new System.Windows.Forms.PictureBox();
             notifyIcon1 = new System.Windows.Forms.NotifyIcon(components);
             notifyIconContextMenu = new System.Windows.Forms.ContextMenu();
-            menuItem13 = new System.Windows.Forms.MenuItem();
-            menuItem14 = new System.Windows.Forms.MenuItem();
+            menuItemTrayShow = new System.Windows.Forms.MenuItem();
+            menuItemTrayExit = new System.Windows.Forms.MenuItem();
             errorTimer = new System.Windows.Forms.Timer(components);
             timerStartup = new System.Windows.Forms.Timer(components);
             timerTest = new System.Windows.Forms.Timer(components);
@@ -86,21 +86,21 @@ namespace StudentApplication
             // 
             // fileMenu
             // 
-            fileMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] { menuItem1, menuItem2, menuItemOpenMMS,
-                    menuItem25, menuItem3, menuItem9, menuItem8, menuItem10, menuItem11, menuItem6 });
+            fileMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] { menuItemNew, menuItemOpen, menuItemOpenMMS,
+                    menuItemOpenStream, menuItemSave, menuItemSaveAs, menuItemReturnHomework, menuItemClearStudentTracks, menuItemFileSeparator, menuItemExit });
             fileMenu.Popup += new System.EventHandler(this.fileMenu_Popup);
             // 
-            // menuItem1
+            // menuItemNew
             // 
-            menuItem1.Index = 0;
-            menuItem1.Text = "";
-            menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
+            menuItemNew.Index = 0;
+            menuItemNew.Text = "";
+            menuItemNew.Click += new System.EventHandler(this.menuItemNew_Click);
             // 
-            // menuItem2
+            // menuItemOpen
             // 
-            menuItem2.Index = 1;
-            menuItem2.Text = "";
-            menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+            menuItemOpen.Index = 1;
+            menuItemOpen.Text = "";
+            menuItemOpen.Click += new System.EventHandler(this.menuItemOpen_Click);
             // 
             // menuItemOpenMMS
             //             
@@ -109,108 +109,108 @@ namespace StudentApplication
             menuItemOpenMMS.Visible = true;
             menuItemOpenMMS.Click += new System.EventHandler(this.menuItemOpenMMS_Click);
             // 
-            // menuItem25
+            // menuItemOpenStream
             // 
-            menuItem25.Index = 3;
-            menuItem25.Text = "";
-            menuItem25.Click += new System.EventHandler(this.menuItem25_Click);
+            menuItemOpenStream.Index = 3;
+            menuItemOpenStream.Text = "";
+            menuItemOpenStream.Click += new System.EventHandler(this.menuItemOpenStream_Click);
             // 
-            // menuItem3
+            // menuItemSave
             // 
-            menuItem3.Index = 4;
-            menuItem3.Text = "";
-            menuItem3.Click += new System.EventHandler(this.menuItem3_Click);
+            menuItemSave.Index = 4;
+            menuItemSave.Text = "";
+            menuItemSave.Click += new System.EventHandler(this.menuItemSave_Click);
 			// 
-            // menuItem9
+            // menuItemSaveAs
             // 
-            menuItem9.Index = 5;
-            menuItem9.Text = "";
-            menuItem9.Click += new System.EventHandler(this.menuItem9_Click);
+            menuItemSaveAs.Index = 5;
+            menuItemSaveAs.Text = "";
+            menuItemSaveAs.Click += new System.EventHandler(this.menuItemSaveAs_Click);
             // 
-            // menuItem8
+            // menuItemReturnHomework
             // 
-            menuItem8.Index = 6;
-            menuItem8.Text = "";
-            menuItem8.Click += new System.EventHandler(this.menuItem8_Click);
+            menuItemReturnHomework.Index = 6;
+            menuItemReturnHomework.Text = "";
+            menuItemReturnHomework.Click += new System.EventHandler(this.menuItemReturnHomework_Click);
             // 
-            // menuItem10
+            // menuItemClearStudentTracks
             // 
-            menuItem10.Enabled = false;
-            menuItem10.Index = 7;
-            menuItem10.Text = "";
-            menuItem10.Click += new System.EventHandler(this.menuItem10_Click);
+            menuItemClearStudentTracks.Enabled = false;
+            menuItemClearStudentTracks.Index = 7;
+            menuItemClearStudentTracks.Text = "";
+            menuItemClearStudentTracks.Click += new System.EventHandler(this.menuItemClearStudentTracks_Click);
             // 
-            // menuItem11
+            // menuItemFileSeparator
             // 
-            menuItem11.Index = 8;
-            menuItem11.Text = "-";
+            menuItemFileSeparator.Index = 8;
+            menuItemFileSeparator.Text = "-";
             // 
-            // menuItem6
+            // menuItemExit
             // 
-            menuItem6.Index = 9;
-            menuItem6.Text = "";
-            menuItem6.Click += new System.EventHandler(this.menuItem6_Click);
+            menuItemExit.Index = 9;
+            menuItemExit.Text = "";
+            menuItemExit.Click += new System.EventHandler(this.menuItemExit_Click);
             // 
             // toolsMenu
             // 
-            toolsMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] { menuItem26, menuItem4, menuItem12, menuItem15, menuItem23, menuItem21,
+            toolsMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] { menuItemTutorSelection, menuItemAudioWizard, menuItemSettings, menuItemPersonalData, menuItemWhiteBoard, menuItemAdmin,
                     menuChangeServer, menuConnectTo, menuDisconnect, menuItemSoundSet, menuItemSubtitles, menuItemInstructions, menuItemTTS,
                     menuItemRippingTool, menuItemImportContent });
             toolsMenu.Popup += new System.EventHandler(this.settingsMenu_Popup);
             // 
-            // menuItem26
+            // menuItemTutorSelection
             // 
-            menuItem26.Enabled = false;
-            menuItem26.Index = 0;
-            menuItem26.Text = "Tutor selection...";
-            menuItem26.Click += new System.EventHandler(this.menuItem26_Click);
+            menuItemTutorSelection.Enabled = false;
+            menuItemTutorSelection.Index = 0;
+            menuItemTutorSelection.Text = "Tutor selection...";
+            menuItemTutorSelection.Click += new System.EventHandler(this.menuItemTutorSelection_Click);
             //
-            // menuItem4
+            // menuItemAudioWizard
             //
-            menuItem4.Index = 1;
-            menuItem4.Text = "Audio Wizard";
-            menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+            menuItemAudioWizard.Index = 1;
+            menuItemAudioWizard.Text = "Audio Wizard";
+            menuItemAudioWizard.Click += new System.EventHandler(this.menuItemAudioWizard_Click);
             // 
-            // menuItem12
+            // menuItemSettings
             // 
-            menuItem12.Index = 2;
-            menuItem12.Text = "Settings";
-            menuItem12.Click += new System.EventHandler(this.menuItem12_Click);
+            menuItemSettings.Index = 2;
+            menuItemSettings.Text = "Settings";
+            menuItemSettings.Click += new System.EventHandler(this.menuItemSettings_Click);
             // 
-            // menuItem15
+            // menuItemPersonalData
             // 
-            menuItem15.Index = 3;
-            menuItem15.Text = "Personal data";
-            menuItem15.Click += new System.EventHandler(this.menuItem15_Click);
+            menuItemPersonalData.Index = 3;
+            menuItemPersonalData.Text = "Personal data";
+            menuItemPersonalData.Click += new System.EventHandler(this.menuItemPersonalData_Click);
             // 
-            // menuItem18
+            // menuItemAudioLineIn
             // 
-            menuItem18.Index = 5;
-            menuItem18.Text = "Audio (Line in)";
-            menuItem18.Click += new System.EventHandler(this.menuItem18_Click);
+            menuItemAudioLineIn.Index = 5;
+            menuItemAudioLineIn.Text = "Audio (Line in)";
+            menuItemAudioLineIn.Click += new System.EventHandler(this.menuItemAudioLineIn_Click);
             // 
-            // menuItem23
+            // menuItemWhiteBoard
             // 
-            menuItem23.Index = 6;
-            menuItem23.Text = "WhiteBoard";
-            menuItem23.Click += new System.EventHandler(this.menuItem23_Click);
+            menuItemWhiteBoard.Index = 6;
+            menuItemWhiteBoard.Text = "WhiteBoard";
+            menuItemWhiteBoard.Click += new System.EventHandler(this.menuItemWhiteBoard_Click);
             // 
-            // menuItem21
+            // menuItemAdmin
             // 
-            menuItem21.Index = 8;
-            menuItem21.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] { menuItem22, menuItem24 });
-            menuItem21.Text = "Admin";
+            menuItemAdmin.Index = 8;
+            menuItemAdmin.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] { menuItemAdminSettings, menuItemAdminLicense });
+            menuItemAdmin.Text = "Admin";
             // 
-            // menuItem22
+            // menuItemAdminSettings
             // 
-            menuItem22.Index = 0;
-            menuItem22.Text = "Settings";
-            menuItem22.Click += new System.EventHandler(this.menuItem22_Click);
+            menuItemAdminSettings.Index = 0;
+            menuItemAdminSettings.Text = "Settings";
+            menuItemAdminSettings.Click += new System.EventHandler(this.menuItemAdminSettings_Click);
             // 
-            // menuItem24
+            // menuItemAdminLicense
             // 
-            menuItem24.Index = 1;
-            menuItem24.Text = "License";
+            menuItemAdminLicense.Index = 1;
+            menuItemAdminLicense.Text = "License";
             // 
             // menuChangeServer
             //             
@@ -284,20 +284,20 @@ namespace StudentApplication
             // 
             // helpMenu
             // 
-            helpMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] { menuItem5, menuItem7 });
+            helpMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] { menuItemHelp, menuItemAbout });
             helpMenu.Popup += new System.EventHandler(this.helpMenu_Popup);
             // 
-            // menuItem5
+            // menuItemHelp
             // 
-            menuItem5.Index = 0;
-            menuItem5.Text = "Help";
-            menuItem5.Click += new System.EventHandler(this.menuItem5_Click);
+            menuItemHelp.Index = 0;
+            menuItemHelp.Text = "Help";
+            menuItemHelp.Click += new System.EventHandler(this.menuItemHelp_Click);
             // 
-            // menuItem7
+            // menuItemAbout
             // 
-            menuItem7.Index = 1;
-            menuItem7.Text = "About";
-            menuItem7.Click += new System.EventHandler(this.menuItem7_Click);
+            menuItemAbout.Index = 1;
+            menuItemAbout.Text = "About";
+            menuItemAbout.Click += new System.EventHandler(this.menuItemAbout_Click);
             // 
             // fileLabel
             // 
@@ -455,20 +455,20 @@ namespace StudentApplication
             // 
             // notifyIconContextMenu
             // 
-            notifyIconContextMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] { menuItem13, menuItem14 });
+            notifyIconContextMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] { menuItemTrayShow, menuItemTrayExit });
             notifyIconContextMenu.Popup += new System.EventHandler(this.notifyIconContextMenu_Popup);
             // 
-            // menuItem13
+            // menuItemTrayShow
             // 
-            menuItem13.Index = 0;
-            menuItem13.Text = "";
-            menuItem13.Click += new System.EventHandler(this.menuItem13_Click);
+            menuItemTrayShow.Index = 0;
+            menuItemTrayShow.Text = "";
+            menuItemTrayShow.Click += new System.EventHandler(this.menuItemTrayShow_Click);
             // 
-            // menuItem14
+            // menuItemTrayExit
             // 
-            menuItem14.Index = 1;
-            menuItem14.Text = "";
-            menuItem14.Click += new System.EventHandler(this.menuItem14_Click);
+            menuItemTrayExit.Index = 1;
+            menuItemTrayExit.Text = "";
+            menuItemTrayExit.Click += new System.EventHandler(this.menuItemTrayExit_Click);
             // 
             // errorTimer
             // 
@@ -518,8 +518,8 @@ namespace StudentApplication
             FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
             Load += new System.EventHandler(this.MainForm_Load);
             HelpRequested += new System.Windows.Forms.HelpEventHandler(this.MainForm_HelpRequested);
-            DragDrop += new System.Windows.Forms.DragEventHandler(this.Form1_DragDrop);
-            DragEnter += new System.Windows.Forms.DragEventHandler(this.Form1_DragEnter);
+            DragDrop += new System.Windows.Forms.DragEventHandler(this.MainForm_DragDrop);
+            DragEnter += new System.Windows.Forms.DragEventHandler(this.MainForm_DragEnter);
             LocationChanged += new System.EventHandler(this.MainForm_LocationChanged);
             SizeChanged += new System.EventHandler(this.MainForm_SizeChanged);
             panelWindowTitle.ResumeLayout(false);

@@ -242,7 +242,7 @@ namespace StudentApplication.Tests
                 Click(window, "okButton");
             };
             answer.Start();
-            AppHarness.Call(form, "menuItem26_Click", form, EventArgs.Empty);
+            AppHarness.Call(form, "menuItemTutorSelection_Click", form, EventArgs.Empty);
             answer.Dispose();
             Wait(() => Lines("lease ").Length == 2);
             Server("license refused", () => Lines("myproperty _Error Error_NoLicense").Length == 1);

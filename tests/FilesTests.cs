@@ -108,12 +108,12 @@ namespace StudentApplication.Tests
             With(form =>
             {
                 Assert.Equal(name + " 2000", Shown(form) + " " + Player(form).Length);
-                Run(form, "menuItem2_Click", Pick(Temp("menu.wav")));
+                Run(form, "menuItemOpen_Click", Pick(Temp("menu.wav")));
                 Assert.Equal("menu.wav 3000", Shown(form) + " " + Player(form).Length);
                 var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { Temp("drop.wav"), name }), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
-                Call(form, "Form1_DragEnter", form, drop);
+                Call(form, "MainForm_DragEnter", form, drop);
                 Assert.Equal(DragDropEffects.Copy, drop.Effect);
-                Call(form, "Form1_DragDrop", form, drop);
+                Call(form, "MainForm_DragDrop", form, drop);
                 Assert.Equal("drop.wav", Shown(form));
                 form.LoadFile("/nowhere/missing.wav");
                 form.LoadFile(null);
@@ -146,24 +146,24 @@ namespace StudentApplication.Tests
             Press(form, PropertyType.playerspeak);
             Press(form, PropertyType.playerstop);
             Assert.True(Player(form).HasStudentTrack && Changed(form));
-            Run(form, "menuItem10_Click", Reply(DialogResult.Yes));
+            Run(form, "menuItemClearStudentTracks_Click", Reply(DialogResult.Yes));
             Assert.False(Player(form).HasStudentTrack);
             string saved = Path.Combine(Path.GetDirectoryName(Temp("x")), "saved.wav");
-            Run(form, "menuItem9_Click", Pick(saved));
+            Run(form, "menuItemSaveAs_Click", Pick(saved));
             Assert.Equal(22050, BitConverter.ToInt32(File.ReadAllBytes(saved), 24));
             Assert.Equal("saved.wav", Shown(form));
             Assert.False(Changed(form));
-            Run(form, "menuItem9_Click", Pick(saved + ".wma"), Reply(DialogResult.OK));
+            Run(form, "menuItemSaveAs_Click", Pick(saved + ".wma"), Reply(DialogResult.OK));
             Assert.Equal("saved.wav.wma", Shown(form));
             Press(form, PropertyType.playerspeak);
-            Run(form, "menuItem1_Click", Reply(DialogResult.No));
+            Run(form, "menuItemNew_Click", Reply(DialogResult.No));
             Assert.Equal("", Player(form).FileName);
-            Run(form, "menuItem25_Click", Reply(DialogResult.OK, "http://127.0.0.1/live.mp3"));
+            Run(form, "menuItemOpenStream_Click", Reply(DialogResult.OK, "http://127.0.0.1/live.mp3"));
             Assert.Equal("http://127.0.0.1/live.mp3", Player(form).FileName);
-            Run(form, "menuItem8_Click");
+            Run(form, "menuItemReturnHomework_Click");
             Assert.Equal("Return homework", ((Form)Get(form, "frmHomeworkReturnWindow")).Text);
             ((DataReader)Get(form, "myDataReader")).Set(DataReader.ReaderDataType.NoExit, "True");
-            Run(form, "menuItem6_Click");
+            Run(form, "menuItemExit_Click");
             Assert.False(form.Visible);
         });
 
@@ -174,7 +174,7 @@ namespace StudentApplication.Tests
             Pump(60);
             Press(form, PropertyType.playerstop);
             long length = Player(form).Length;
-            Run(form, "menuItem1_Click", Reply(DialogResult.Yes), Answer(true, f => All(f).OfType<Button>().First(b => b.Text == "Cancel").PerformClick()));
+            Run(form, "menuItemNew_Click", Reply(DialogResult.Yes), Answer(true, f => All(f).OfType<Button>().First(b => b.Text == "Cancel").PerformClick()));
             Assert.True(length > 0 && Changed(form));
             Assert.Equal(length, Player(form).Length);
         });

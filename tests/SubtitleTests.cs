@@ -209,7 +209,7 @@ namespace StudentApplication.Tests
                 {
                     form.LoadFile(file);
                     api(form).AddTextAnnotation(null, textFile(text), closable);
-                    click(form, "menuItem3_Click");
+                    click(form, "menuItemSave_Click");
                 }
                 form.LoadFile(first);
                 var viewer = (InstructionsShow)AppHarness.Get(form, "frmInstructionsShow");

@@ -54,7 +54,7 @@ namespace StudentApplication.Tests
             MainForm form = StartInTestFolder(null), again = null;
             try
             {
-                Menu(form, "menuItem12_Click");
+                Menu(form, "menuItemSettings_Click");
                 var window = Field<SettingsControlWindow>(form, "settingsControlWindow");
                 var languages = Field<ComboBox>(window, "languageCombo");
                 Assert.Equal(new[] { "en-US", "fi-FI" }, languages.Items.Cast<object>().Select(i => AppHarness.Get(i, "Name")));
@@ -73,7 +73,7 @@ namespace StudentApplication.Tests
                 Assert.Equal(new object[] { "True", "True", "44100", "2" }, new[] { Rd.AlwaysOnTop, Rd.AudioGraph, Rd.SaveSampleRate, Rd.SaveChannel }.Select(t => Data(form, t)));
 
                 again = StartInTestFolder((string)AppHarness.Get(AppHarness.Get(form, "uiData"), "Postfix"));
-                Menu(again, "menuItem12_Click");
+                Menu(again, "menuItemSettings_Click");
                 window = Field<SettingsControlWindow>(again, "settingsControlWindow");
                 Assert.Equal("fi-FI", window.SelectedCulture);
                 Assert.True(window.GetPropertyBool(SettingsWindowControlType.AlwaysOnTopCheck) && window.GetPropertyBool(SettingsWindowControlType.AudioGraphCheck));
@@ -109,7 +109,7 @@ namespace StudentApplication.Tests
             {
                 bool before = (bool)AppHarness.Call(form, "readTutorSelection");
                 answer.Start();
-                Field<MenuItem>(form, "menuItem22").PerformClick();
+                Field<MenuItem>(form, "menuItemAdminSettings").PerformClick();
                 Assert.Equal("Administrator settings", shown.Text);
                 Assert.Equal(!before, AppHarness.Call(form, "readTutorSelection"));
                 Assert.Null(AppHarness.Get(form, "frmAdminSettings"));
@@ -128,7 +128,7 @@ namespace StudentApplication.Tests
             try
             {
                 var windows = Field<IDictionary>(form, "frmPersonaldataList");
-                Menu(form, "menuItem15_Click");
+                Menu(form, "menuItemPersonalData_Click");
                 var window = windows.Values.Cast<PersonalDataWindow>().Single();
                 Field<TextBox>(window, "nameBox").Text = "Anna";
                 Field<TextBox>(window, "positionBox").Text = "Row 3";
@@ -139,7 +139,7 @@ namespace StudentApplication.Tests
                 Assert.Equal(new[] { "Anna", "Row 3" }, new[] { cApi.GetMyName(), cApi.GetMyPosition() });
                 Assert.Equal("Anna", Field<Label>(form, "nameLabel").Text);
 
-                Menu(form, "menuItem15_Click");
+                Menu(form, "menuItemPersonalData_Click");
                 window = windows.Values.Cast<PersonalDataWindow>().Single();
                 Assert.Equal("Row 3", Field<TextBox>(window, "positionBox").Text);
                 Click(window, "cancelButton");
@@ -174,7 +174,7 @@ namespace StudentApplication.Tests
                 Assert.Equal(nuance, AppHarness.Call(form, "IsVoicePresent", Enum.Parse(voiceType, "Nuance")));
 
                 form.Location = new Point(formX, 20);
-                Menu(form, "menuItem7_Click");
+                Menu(form, "menuItemAbout_Click");
                 var about = Field<AboutWindowControl>(form, "aboutWindowControl");
                 Assert.Equal(formX < 0 ? 0 : Screen.PrimaryScreen.WorkingArea.Width - about.Width, about.Location.X);
                 Assert.Equal(ivona, Field<PictureBox>(about, "ivonaLogo").Visible);
@@ -223,7 +223,7 @@ namespace StudentApplication.Tests
             {
                 var status = Field<StatusAreaWindow>(form, "StatusAreaWindow1");
                 var timer = Field<System.Windows.Forms.Timer>(form, "errorTimer");
-                Menu(form, "menuItem4_Click");
+                Menu(form, "menuItemAudioWizard_Click");
                 Assert.Equal("The audio devices are working.", status.ErrorText);
                 Assert.True(timer.Enabled);
 
@@ -246,7 +246,7 @@ namespace StudentApplication.Tests
             try
             {
                 var buttons = Field<Button[]>(AppHarness.Get(form, "playerUI"), "buttonSources");
-                Menu(form, "menuItem18_Click");
+                Menu(form, "menuItemAudioLineIn_Click");
                 Assert.Equal(StudyAudioDevice.LineIn, MixerOf(form).RecordingSource);
                 Assert.True(buttons[0].Font.Bold);
                 buttons[1].PerformClick();

@@ -74,7 +74,7 @@ namespace StudentApplication.Tests
                 Assert.False(form.IsDisposed, "refused");
                 Assert.False(form.Visible, "hidden");
 
-                AppHarness.Call(form, "menuItem14_Click", null, EventArgs.Empty);
+                AppHarness.Call(form, "menuItemTrayExit_Click", null, EventArgs.Empty);
                 Assert.False(form.IsDisposed);
                 AppHarness.Call(form, "notifyIcon1_DoubleClick", null, EventArgs.Empty);
                 Assert.True(form.Visible, "shown");
