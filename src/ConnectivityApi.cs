@@ -62,14 +62,14 @@ namespace StudentApplication
             }
         }
 
-        public event PlayerAnnotationCallbackEventHandler ConnnectivityEventsAnnotation;
+        public event PlayerAnnotationCallbackEventHandler ConnectivityEventsAnnotation;
         public event PlayerTimelineInfoEventHandler ConnectivityEventsTimelineInfo;
-        public event PlayerCallbackEventHandler ConnnectivityEventsPlayer;
-        public event NotifyEventHandler ConnnectivityEventsUserInterface;
-        public event UserInterfaceMessageEventHandler ConnnectivityEventsUserMessage;
-        public event UserInterfaceSessionMessageEventHandler ConnnectivityEventsSessionMessage;
-        public event ScreenTransferEventHandler ConnnectivityEventsScreenTransfer;
-        public event AudioEventHandler ConnnectivityEventsAudio;
+        public event PlayerCallbackEventHandler ConnectivityEventsPlayer;
+        public event NotifyEventHandler ConnectivityEventsUserInterface;
+        public event UserInterfaceMessageEventHandler ConnectivityEventsUserMessage;
+        public event UserInterfaceSessionMessageEventHandler ConnectivityEventsSessionMessage;
+        public event ScreenTransferEventHandler ConnectivityEventsScreenTransfer;
+        public event AudioEventHandler ConnectivityEventsAudio;
         public event LicenseEventHandler ConnectivityEventsLicense;
         public event FileStartReceiveEventHander ConnectivityEventFileStartReceive;
         public event FileStartSendEventHander ConnectivityEventFileStartSend;
@@ -122,7 +122,7 @@ namespace StudentApplication
                 stm.LogFolder = logFolder;
             }
             player = new PlayerEngine.MediaPlayer();
-            player.StateChanged += (s, e) => raisePlayer(ConnnectivityEventsPlayer);
+            player.StateChanged += (s, e) => raisePlayer(ConnectivityEventsPlayer);
             player.PositionChanged += (s, e) =>
             {
                 if (pauseAt >= 0 && player.State == PlayerEngine.PlayerState.Playing && player.Position >= pauseAt)
@@ -175,8 +175,8 @@ namespace StudentApplication
         public void VerifyAudioDevices(ApiCallback callback)
         {
             bool ok = mixer != null && mixer.SelectRecordingSource(mixer.RecordingSource);
-            if (ConnnectivityEventsAudio != null)
-                ConnnectivityEventsAudio(this, ok
+            if (ConnectivityEventsAudio != null)
+                ConnectivityEventsAudio(this, ok
                     ? new UserInterfaceAudioEventArgs(AudioEventType.DevicesVerified, 1, 1)
                     : new UserInterfaceAudioEventArgs(AudioEventType.DeviceError, 1, "No recording device"));
             if (callback != null)
@@ -296,8 +296,8 @@ namespace StudentApplication
 
         private void notify(UserInterfaceNotifyEventArgs e)
         {
-            if (ConnnectivityEventsUserInterface != null)
-                ConnnectivityEventsUserInterface(this, e);
+            if (ConnectivityEventsUserInterface != null)
+                ConnectivityEventsUserInterface(this, e);
         }
 
         private void stm_ConnectionChanged(bool connected)
@@ -314,18 +314,18 @@ namespace StudentApplication
             switch (kind)
             {
                 case "message":
-                    if (ConnnectivityEventsUserMessage != null)
-                        ConnnectivityEventsUserMessage(this, new UserInterfaceMessageEventArgs(UserInterfaceEvent.TutorMessage, null, text));
+                    if (ConnectivityEventsUserMessage != null)
+                        ConnectivityEventsUserMessage(this, new UserInterfaceMessageEventArgs(UserInterfaceEvent.TutorMessage, null, text));
                     break;
                 case "personaldata":
                     UserInterfaceEvent e = text == "cancel" ? UserInterfaceEvent.PersonalDataCancel : UserInterfaceEvent.PersonalDataRequest;
-                    if (ConnnectivityEventsUserMessage != null)
-                        ConnnectivityEventsUserMessage(this, new UserInterfaceMessageEventArgs(e, null,
+                    if (ConnectivityEventsUserMessage != null)
+                        ConnectivityEventsUserMessage(this, new UserInterfaceMessageEventArgs(e, null,
                             new GUIMessages.Message(GUIMessages.Message.MessageTypes.PersonalDataRequest, text)));
                     break;
                 case "screen":
-                    if (ConnnectivityEventsScreenTransfer != null)
-                        ConnnectivityEventsScreenTransfer(this, new ScreenEventArgs(text == "stop" ? ScreenEventType.Stop : ScreenEventType.Start, null, null));
+                    if (ConnectivityEventsScreenTransfer != null)
+                        ConnectivityEventsScreenTransfer(this, new ScreenEventArgs(text == "stop" ? ScreenEventType.Stop : ScreenEventType.Start, null, null));
                     break;
                 case "collect":
                     notify(new UserInterfaceNotifyEventArgs(UserInterfaceEvent.CollectRequest, text));
@@ -439,7 +439,7 @@ namespace StudentApplication
 
         /// <summary>
         /// Opens a media file or stream name; the annotations stored beside the file are loaded and
-        /// each is announced through ConnnectivityEventsAnnotation. The callback gets the TError.
+        /// each is announced through ConnectivityEventsAnnotation. The callback gets the TError.
         /// </summary>
         public void PlayerOpen(ApiCallback callback, string fileName)
         {
@@ -455,8 +455,8 @@ namespace StudentApplication
             {
                 foreach (IPlayerAnnotation annotation in annotations.ToList())
                 {
-                    if (ConnnectivityEventsAnnotation != null)
-                        ConnnectivityEventsAnnotation(this, new PlayerAnnotationEventArgs(annotation));
+                    if (ConnectivityEventsAnnotation != null)
+                        ConnectivityEventsAnnotation(this, new PlayerAnnotationEventArgs(annotation));
                 }
             }
         }
@@ -571,8 +571,8 @@ namespace StudentApplication
             annotations.Add(annotation);
             if (callback != null)
                 callback(new AnnotationOperationEventArgs(TError.SUCCESS));
-            if (ConnnectivityEventsAnnotation != null)
-                ConnnectivityEventsAnnotation(this, new PlayerAnnotationEventArgs(annotation));
+            if (ConnectivityEventsAnnotation != null)
+                ConnectivityEventsAnnotation(this, new PlayerAnnotationEventArgs(annotation));
         }
 
         /// <summary>

@@ -434,8 +434,8 @@ namespace StudentApplication {
             {
                 logging = false;
                 postfix = null;
-                // A null initial value gives an empty builder with capacity WM_USER.
-                startupFileAndPath = new StringBuilder(null, WM_USER);
+                // A null initial value gives an empty builder with capacity 1024.
+                startupFileAndPath = new StringBuilder(null, 1024);
                 killInstance = false;
                 //replaceInstance is transient, do not initialize
                 showUI = false;

@@ -207,13 +207,13 @@ namespace StudentApplication
             }
         }
 
-        private void ShowInstuctionsWindow(string a_RtfFilename, bool isClosable)
+        private void ShowInstructionsWindow(string a_RtfFilename, bool isClosable)
         {
             if (InvokeRequired)
             {
                 // BeginInvoke is asynchronous, so a call from another thread returns before the
                 // window is shown.
-                BeginInvoke(new Action<string, bool>(ShowInstuctionsWindow), a_RtfFilename, isClosable);
+                BeginInvoke(new Action<string, bool>(ShowInstructionsWindow), a_RtfFilename, isClosable);
                 return;
             }
             if (!File.Exists(a_RtfFilename))

@@ -82,7 +82,7 @@ namespace StudentApplication
 
         private const int WM_USER = 0x400;
         private const int WM_COPYDATA = 0x4A;
-        private const int WM_QUERYENDSESSION = 0x11;
+        private const int MENU_TEXT_ICON_OFFSET = 17;
         private const int WM_MY_KILLAPPMESSAGE = WM_USER + 1;
         private const int WM_MY_SHOWAPPMESSAGE = WM_USER + 2;
         private const int IDDWDATA_OPENFILE = 1;
@@ -642,7 +642,7 @@ namespace StudentApplication
             }
         }
 
-        private void ShowScreentransferWindow()
+        private void ShowScreenTransferWindow()
         {
             screenTransferScreenShow();
             timerTest.Enabled = true;

@@ -379,16 +379,16 @@ namespace StudentApplication
             videoDvd = new MediaDvdDrive();
             cApi = new ConnectivityApi(logIdPrefix);
             cApi.Parent = this;
-            cApi.ConnnectivityEventsAnnotation += new ConnectivityApi.PlayerAnnotationCallbackEventHandler(cApi_ConnnectivityEventsAnnotation);
+            cApi.ConnectivityEventsAnnotation += new ConnectivityApi.PlayerAnnotationCallbackEventHandler(cApi_ConnectivityEventsAnnotation);
             cApi.ConnectivityEventsTimelineInfo += new PlayerTimelineInfoEventHandler(cApi_ConnectivityEventsTimelineInfo);
 
-            cApi.ConnnectivityEventsPlayer += new ConnectivityApi.PlayerCallbackEventHandler(cApi_ConnnectivityEventsPlayer);
+            cApi.ConnectivityEventsPlayer += new ConnectivityApi.PlayerCallbackEventHandler(cApi_ConnectivityEventsPlayer);
 
-            cApi.ConnnectivityEventsUserInterface += new NotifyEventHandler(apiCB_CallbackConnection);
-            cApi.ConnnectivityEventsUserMessage += new UserInterfaceMessageEventHandler(apiCB_CallbackUserMessage);
-            cApi.ConnnectivityEventsSessionMessage += new UserInterfaceSessionMessageEventHandler(apiCB_CallbackSessionMessage);
-            cApi.ConnnectivityEventsScreenTransfer += new ScreenTransferEventHandler(apiCB_CallbackScreen);
-            cApi.ConnnectivityEventsAudio += new AudioEventHandler(apiCB_CallbackAudioEvent);
+            cApi.ConnectivityEventsUserInterface += new NotifyEventHandler(apiCB_CallbackConnection);
+            cApi.ConnectivityEventsUserMessage += new UserInterfaceMessageEventHandler(apiCB_CallbackUserMessage);
+            cApi.ConnectivityEventsSessionMessage += new UserInterfaceSessionMessageEventHandler(apiCB_CallbackSessionMessage);
+            cApi.ConnectivityEventsScreenTransfer += new ScreenTransferEventHandler(apiCB_CallbackScreen);
+            cApi.ConnectivityEventsAudio += new AudioEventHandler(apiCB_CallbackAudioEvent);
             cApi.ConnectivityEventsLicense += new LicenseEventHandler(cApi_ConnectivityEventsLicense);
             cApi.ConnectivityEventFileStartReceive += new FileStartReceiveEventHander(cApi_ConnectivityEventFileStartReceive);
             cApi.ConnectivityEventFileStartSend += new FileStartSendEventHander(cApi_ConnectivityEventFileStartSend);

@@ -536,11 +536,11 @@ namespace StudentApplication
             bookmarkNameWindowRemove();
         }
 
-        private void cApi_ConnnectivityEventsPlayer(object sender, PlayerCallbackEventArgs e)
+        private void cApi_ConnectivityEventsPlayer(object sender, PlayerCallbackEventArgs e)
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new EventCallback(cApi_ConnnectivityEventsPlayer), sender, e);
+                BeginInvoke(new EventCallback(cApi_ConnectivityEventsPlayer), sender, e);
                 return;
             }
             playerUI.SetProperty(PropertyType.State, e.State.ToString());
@@ -563,11 +563,11 @@ namespace StudentApplication
         /// An annotation of the opened file: instructions are shown read-only, an HTML content
         /// opens the exercise window, a bookmark goes to the player control.
         /// </summary>
-        private void cApi_ConnnectivityEventsAnnotation(object sender, ConnectivityApi.PlayerAnnotationEventArgs e)
+        private void cApi_ConnectivityEventsAnnotation(object sender, ConnectivityApi.PlayerAnnotationEventArgs e)
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new ConnectivityApi.PlayerAnnotationCallbackEventHandler(cApi_ConnnectivityEventsAnnotation), sender, e);
+                BeginInvoke(new ConnectivityApi.PlayerAnnotationCallbackEventHandler(cApi_ConnectivityEventsAnnotation), sender, e);
                 return;
             }
             IPlayerAnnotation annotation = e.Annotation;
@@ -576,7 +576,7 @@ namespace StudentApplication
                 case TAnnotationType.Text:
                     string rtfFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + "instructions.rtf");
                     File.WriteAllText(rtfFile, annotation.Data);
-                    ShowInstuctionsWindow(rtfFile, annotation.Closable);
+                    ShowInstructionsWindow(rtfFile, annotation.Closable);
                     break;
                 case TAnnotationType.HTML:
                     showExerciseWindow(annotation.Data);
@@ -746,7 +746,7 @@ namespace StudentApplication
                     showExerciseWindow(e.Line);
                     break;
                 case UserInterfaceEvent.InstructionsFile:
-                    ShowInstuctionsWindow(e.Line, true);
+                    ShowInstructionsWindow(e.Line, true);
                     break;
             }
         }
@@ -762,7 +762,7 @@ namespace StudentApplication
             {
                 case UserInterfaceEvent.TutorMessage:
                     uiData.TutorMessage = Convert.ToString(e.Data);
-                    frmTutorMessagedowShow();
+                    tutorMessageWindowShow();
                     break;
                 case UserInterfaceEvent.PersonalDataRequest:
                     personaldataWindowShow((GUIMessages.Message)e.Data);
@@ -868,7 +868,7 @@ namespace StudentApplication
 
         private void frmTutorMessage_Closed(object sender, EventArgs e)
         {
-            frmTutorMessagedowRemove();
+            tutorMessageWindowRemove();
         }
 
         private void frmPersonaldata_Closed(object sender, EventArgs e)
@@ -897,7 +897,7 @@ namespace StudentApplication
                 messageWindowToTutorShow(e.Text);
                 return;
             }
-            frmTutorMessagedowRemove();
+            tutorMessageWindowRemove();
         }
 
         /// <summary>

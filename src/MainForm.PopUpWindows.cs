@@ -718,7 +718,7 @@ namespace StudentApplication
 				// Collect picturebox handle to global var
 				m_iScreenTransferWindowHandle = screenTransferWin.GetPictureBoxHandle().Handle.ToInt32();
 
-				this.Invoke(new ShowScreenTransferWindowCallback(ShowScreentransferWindow));
+				this.Invoke(new ShowScreenTransferWindowCallback(ShowScreenTransferWindow));
 
 				return screenTransferWin.GetPictureBoxHandle();
 			}
@@ -905,11 +905,11 @@ namespace StudentApplication
 
 		#region MESSAGE FROM TUTOR
 		
-		private void frmTutorMessagedowShow()
+		private void tutorMessageWindowShow()
 		{
 			if(this.InvokeRequired) 
 			{
-				BeginInvoke(new frmTutorMessageShowHandler(frmTutorMessagedowShow));
+				BeginInvoke(new frmTutorMessageShowHandler(tutorMessageWindowShow));
 				return;
 			}
 
@@ -943,7 +943,7 @@ namespace StudentApplication
 			Console.Beep();
 		}
 
-		private void frmTutorMessagedowRemove()
+		private void tutorMessageWindowRemove()
 		{
 			if (frmTutorMessage != null)
 			{

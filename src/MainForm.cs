@@ -775,7 +775,7 @@ namespace StudentApplication
             // Draw the text of the menu item at the 
             // specified location
             e.Graphics.DrawString(item.Text, SystemFonts.MenuFont,
-                                   SystemBrushes.MenuText, e.Bounds.X + WM_QUERYENDSESSION, e.Bounds.Y);
+                                   SystemBrushes.MenuText, e.Bounds.X + MENU_TEXT_ICON_OFFSET, e.Bounds.Y);
             // If drawing the shield icon fails, the error is logged and the text drawn above still
             // shows.
             try

@@ -265,7 +265,7 @@ namespace StudentApplication.Tests
             Assert.Equal("intro", Shown(form, PropertyType.Bookmark));
             IPlayerAnnotation mark = Annotations(form, TAnnotationType.Bookmark).Single();
             Assert.Equal("intro 1200", mark.Data + " " + mark.Position);
-            Call(form, "cApi_ConnnectivityEventsPlayer", form, new PlayerCallbackEventArgs(PlayerEngine.PlayerState.Recording, 500, 4000));
+            Call(form, "cApi_ConnectivityEventsPlayer", form, new PlayerCallbackEventArgs(PlayerEngine.PlayerState.Recording, 500, 4000));
             Assert.Equal("Recording 500 4000", Shown(form, PropertyType.State) + " " + Shown(form, PropertyType.Position) + " " + Shown(form, PropertyType.Length));
         });
 
