@@ -2,7 +2,6 @@ using DockHelper;
 using GUICommon;
 using GUIMessages;
 using Logger.LoggerClient;
-using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.Win32;
 using NCommon;
 using StateManagerApi;
@@ -103,8 +102,7 @@ namespace StudentApplication
         {
             // Exercise bookmark ids are 1-based and player bookmark indexes are 0-based. For
             // example, start = 3 reads index 2 and seeks to that bookmark's position + 1.
-            long num = playerUI.GetPropertyLong(PlayerControl.PropertyType.BookmarkPosition, start - 1) + 1L;
-            playerSetPosition(num);
+            playerSetPosition(playerUI.GetPropertyLong(PlayerControl.PropertyType.BookmarkPosition, start - 1) + 1L);
             // The pause limits take the same 0-based indexes as the bookmark lookup above.
             cApi.EnablePauseBookmark(start - 1, end - 1);
         }
@@ -269,14 +267,14 @@ namespace StudentApplication
                 BeginInvoke(new SetBookmarkCallback(setBookmarkCallback), returnValue);
                 return;
             }
-            ConnectivityApi.PlayerReturnValueEventArgs playerReturnValueEventArgs = (ConnectivityApi.PlayerReturnValueEventArgs)returnValue;
-            cApi.CreateBookmarkAnnotation(createBookmarkAnnotationCallback, (int)playerReturnValueEventArgs.Parameter, playerReturnValueEventArgs.Position, null);
+            ConnectivityApi.PlayerReturnValueEventArgs bookmark = (ConnectivityApi.PlayerReturnValueEventArgs)returnValue;
+            cApi.CreateBookmarkAnnotation(createBookmarkAnnotationCallback, (int)bookmark.Parameter, bookmark.Position, null);
         }
 
         private void deleteSubtitleAnnotationsCallback(object returnValue)
         {
             // A failed delete is only logged, and the chain continues to the add step.
-            if (((ConnectivityApi.AnnotationOperationEventArgs)returnValue).Error != 0)
+            if (((ConnectivityApi.AnnotationOperationEventArgs)returnValue).Error != TError.SUCCESS)
             {
                 Log.LogError(logIdPrefix + "_error", "Error deleteSubtitleAnnotationsCallback this.cApi.DeleteAnnotations");
             }
@@ -315,7 +313,7 @@ namespace StudentApplication
         private void playerSetPositionAndPlayCallback(object returnValue)
         {
             // Playback starts only after the seek reports no error.
-            if ((TError)returnValue != 0)
+            if ((TError)returnValue != TError.SUCCESS)
             {
                 errorFound(ErrorType.PlayerSetPosition, null);
             }
@@ -363,8 +361,8 @@ namespace StudentApplication
             // The assert covers the unmanaged-code call below and is reverted before returning.
             permissionSet.Assert();
             Guid typeLibGuidForAssembly = Marshal.GetTypeLibGuidForAssembly(Entry);
-            string[] array = Entry.GetName().Version.ToString().Split(Conversions.ToCharArrayRankOne("."));
-            string result = typeLibGuidForAssembly.ToString() + array[0] + "." + array[1];
+            string[] versionParts = Entry.GetName().Version.ToString().Split('.');
+            string result = typeLibGuidForAssembly.ToString() + versionParts[0] + "." + versionParts[1];
             PermissionSet.RevertAssert();
             return result;
         }
@@ -441,10 +439,10 @@ namespace StudentApplication
             Exception ex = e.ExceptionObject as Exception;
             LogPanicException("Current domain, unhandled exception:", ex);
             // For assembly load failures, the fusion log shows where the runtime searched.
-            FileNotFoundException ex2 = ex as FileNotFoundException;
-            if (ex2 != null)
+            FileNotFoundException fileNotFound = ex as FileNotFoundException;
+            if (fileNotFound != null)
             {
-                Log.LogInformation("Student_panic", "Student.exe: file \"" + ex2.FileName + "\" not found! More info at " + ex2.FusionLog);
+                Log.LogInformation("Student_panic", "Student.exe: file \"" + fileNotFound.FileName + "\" not found! More info at " + fileNotFound.FusionLog);
             }
         }
 
@@ -458,8 +456,8 @@ namespace StudentApplication
             ArgumentType result = ArgumentType.None;
             argument = argument.ToUpperInvariant();
             int i = 0;
-            int num = fixedArgumentTable.Length - 1;
-            while (i <= num)
+            int last = fixedArgumentTable.Length - 1;
+            while (i <= last)
             {
                 if (argument.StartsWith(fixedArgumentTable[i]))
                 {
@@ -478,10 +476,10 @@ namespace StudentApplication
         private static string getArgumentValue(string argument)
         {
             string result = null;
-            int num = argument.LastIndexOf('=');
-            if (num != -1 && argument.Length > num)
+            int equalsIndex = argument.LastIndexOf('=');
+            if (equalsIndex != -1 && argument.Length > equalsIndex)
             {
-                result = argument.Substring(1 + num);
+                result = argument.Substring(1 + equalsIndex);
             }
             return result;
         }
@@ -494,13 +492,13 @@ namespace StudentApplication
             object result = null;
             try
             {
-                RegistryKey registryKey2 = registryKey.OpenSubKey(regPath);
-                if (registryKey2 != null)
+                RegistryKey subKey = registryKey.OpenSubKey(regPath);
+                if (subKey != null)
                 {
-                    result = registryKey2.GetValue(keyName, keyDefaultValue);
+                    result = subKey.GetValue(keyName, keyDefaultValue);
                     Log.LogInformation("Student_main", "readRegistry: " + keyName + " default value would be " + keyDefaultValue);
                     Log.LogInformation("Student_main", "readRegistry: " + keyName + " = " + result);
-                    registryKey2.Close();
+                    subKey.Close();
                 }
                 else
                 {
@@ -567,22 +565,22 @@ namespace StudentApplication
         private static SupportedOSVersionType SupportedOSVersion()
         {
             SupportedOSVersionType result = SupportedOSVersionType.none;
-            OperatingSystem oSVersion = Environment.OSVersion;
-            if (oSVersion.Platform == PlatformID.Win32NT)
+            OperatingSystem osVersion = Environment.OSVersion;
+            if (osVersion.Platform == PlatformID.Win32NT)
             {
                 // Without a manifest that declares newer Windows versions, later releases also
                 // report 6.2 here. Anything not listed maps to none.
-                int major = oSVersion.Version.Major;
+                int major = osVersion.Version.Major;
                 if (major == 5)
                 {
-                    if (oSVersion.Version.Minor == 1)
+                    if (osVersion.Version.Minor == 1)
                     {
                         result = SupportedOSVersionType.XP;
                     }
                 }
                 else if (major == 6)
                 {
-                    switch (oSVersion.Version.Minor)
+                    switch (osVersion.Version.Minor)
                     {
                         case 0:
                             result = SupportedOSVersionType.Vista;
@@ -602,15 +600,15 @@ namespace StudentApplication
         private static bool SupportedOS()
         {
             bool result = false;
-            OperatingSystem oSVersion = Environment.OSVersion;
-            switch (oSVersion.Platform)
+            OperatingSystem osVersion = Environment.OSVersion;
+            switch (osVersion.Platform)
             {
                 case PlatformID.Win32NT:
-                    switch (oSVersion.Version.Major)
+                    switch (osVersion.Version.Major)
                     {
                         case 5:
                             // Any 6.x version is accepted, but major versions above 6 are not.
-                            if ((oSVersion.Version.Minor == 0) || (oSVersion.Version.Minor == 1) || (oSVersion.Version.Minor == 2))
+                            if ((osVersion.Version.Minor == 0) || (osVersion.Version.Minor == 1) || (osVersion.Version.Minor == 2))
                             {
                                 result = true;
                             }
@@ -626,12 +624,10 @@ namespace StudentApplication
 
         private static void writeToWindowsEventLog(string registryPath, string eventStr)
         {
-            string text = null;
-            string text2 = null;
-            string log = "Application";
+            string eventSource = null;
             try
             {
-                text = (string)readRegistry(registryPath, Registry.LocalMachine, "Event Source", text2);
+                eventSource = (string)readRegistry(registryPath, Registry.LocalMachine, "Event Source", null);
             }
             catch
             {
@@ -639,7 +635,7 @@ namespace StudentApplication
             }
             // No configured event source means nothing is logged. The default passed above is
             // null.
-            if (text == null)
+            if (eventSource == null)
             {
                 return;
             }
@@ -647,12 +643,12 @@ namespace StudentApplication
             {
                 // Creating an event source needs administrative rights. Failures here propagate to
                 // the caller.
-                if (!EventLog.SourceExists(text))
+                if (!EventLog.SourceExists(eventSource))
                 {
-                    EventLog.CreateEventSource(text, log);
+                    EventLog.CreateEventSource(eventSource, "Application");
                 }
                 EventLog eventLog = new EventLog();
-                eventLog.Source = text;
+                eventLog.Source = eventSource;
                 eventLog.WriteEntry(eventStr, EventLogEntryType.Information);
                 eventLog.Dispose();
             }
@@ -724,18 +720,18 @@ namespace StudentApplication
                 // characters.
                 int byteCount = Encoding.Unicode.GetByteCount(mParams.ArgumentFile.ToString());
                 byte[] bytes = Encoding.Unicode.GetBytes(mParams.ArgumentFile.ToString());
-                IntPtr intPtr = Marshal.AllocCoTaskMem(byteCount);
-                Marshal.Copy(bytes, 0, intPtr, byteCount);
-                var cOPYDATASTRUCT = default(COPYDATASTRUCT);
-                cOPYDATASTRUCT.dwData = IDDWDATA_OPENFILE;
-                cOPYDATASTRUCT.cbData = byteCount;
-                cOPYDATASTRUCT.lpData = intPtr;
+                IntPtr buffer = Marshal.AllocCoTaskMem(byteCount);
+                Marshal.Copy(bytes, 0, buffer, byteCount);
+                var copyData = default(COPYDATASTRUCT);
+                copyData.dwData = IDDWDATA_OPENFILE;
+                copyData.cbData = byteCount;
+                copyData.lpData = buffer;
                 Log.LogInformation(startupLogString + "_startup", "Sending data to existing application: \"" + mParams.ArgumentFile.ToString() + "\"");
                 // SendMessage returns only after the receiver has handled WM_COPYDATA. That is why
                 // the buffer can be freed right after it, and why the receiver must copy the data
                 // before returning.
-                SendMessage(wHandle, WM_COPYDATA, IntPtr.Zero, ref cOPYDATASTRUCT);
-                Marshal.FreeCoTaskMem(intPtr);
+                SendMessage(wHandle, WM_COPYDATA, IntPtr.Zero, ref copyData);
+                Marshal.FreeCoTaskMem(buffer);
                 result = 6;
             }
             return result;
@@ -752,21 +748,21 @@ namespace StudentApplication
             try
             {
                 Process[] processesByName = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
-                int num = 0;
-                int num2 = processesByName.Length - 1;
-                for (int i = 0; i <= num2; i++)
+                int count = 0;
+                int lastProcess = processesByName.Length - 1;
+                for (int i = 0; i <= lastProcess; i++)
                 {
-                    int num3 = processesByName[i].Modules.Count - 1;
-                    for (int j = 0; j <= num3; j++)
+                    int lastModule = processesByName[i].Modules.Count - 1;
+                    for (int j = 0; j <= lastModule; j++)
                     {
                         if (processesByName[i].Modules[j].ModuleName.Equals("NCommon.dll"))
                         {
-                            num++;
+                            count++;
                             break;
                         }
                     }
                 }
-                if (num > 1)
+                if (count > 1)
                 {
                     result = true;
                 }
@@ -790,19 +786,19 @@ namespace StudentApplication
                 for (; i < processesByName.Length && processesByName[i].Id == currentProcess.Id; i++)
                 {
                 }
-                IntPtr otherTokenHandle = (IntPtr)0;
-                IntPtr ownTokenHandle = (IntPtr)0;
+                IntPtr otherTokenHandle = IntPtr.Zero;
+                IntPtr ownTokenHandle = IntPtr.Zero;
                 OpenProcessToken(currentProcess.Handle, 8, ref ownTokenHandle);
                 OpenProcessToken(processesByName[i].Handle, 8, ref otherTokenHandle);
-                WindowsIdentity windowsIdentity = new WindowsIdentity(ownTokenHandle);
-                WindowsIdentity windowsIdentity2 = new WindowsIdentity(otherTokenHandle);
+                WindowsIdentity ownIdentity = new WindowsIdentity(ownTokenHandle);
+                WindowsIdentity otherIdentity = new WindowsIdentity(otherTokenHandle);
                 // User names are compared case-sensitively.
-                if (windowsIdentity.Name.Equals(windowsIdentity2.Name))
+                if (ownIdentity.Name.Equals(otherIdentity.Name))
                 {
                     result = true;
                 }
-                windowsIdentity.Dispose();
-                windowsIdentity2.Dispose();
+                ownIdentity.Dispose();
+                otherIdentity.Dispose();
                 CloseHandle(ownTokenHandle);
                 CloseHandle(otherTokenHandle);
             }
@@ -855,27 +851,27 @@ namespace StudentApplication
             IntPtr mainWindowHandle = IntPtr.Zero;
             Process currentProcess = Process.GetCurrentProcess();
             Process[] processesByName = Process.GetProcessesByName(currentProcess.ProcessName);
-            foreach (Process process2 in processesByName)
+            foreach (Process candidate in processesByName)
             {
                 // MainModule can throw for processes this one cannot inspect. Such an exception is
                 // not caught here and reaches the caller.
-                if (process2.Id == currentProcess.Id || !process2.MainModule.FileName.ToUpperInvariant().Equals(currentProcess.MainModule.FileName.ToUpperInvariant()))
+                if (candidate.Id == currentProcess.Id || !candidate.MainModule.FileName.ToUpperInvariant().Equals(currentProcess.MainModule.FileName.ToUpperInvariant()))
                 {
                     continue;
                 }
 
-                if (process2.MainWindowHandle == IntPtr.Zero)
+                if (candidate.MainWindowHandle == IntPtr.Zero)
                 {
                     mainWindowHandle = FindWindow(null, Brand.Brand.ApplicationName);
                 }
                 else
                 {
-                    mainWindowHandle = process2.MainWindowHandle;
+                    mainWindowHandle = candidate.MainWindowHandle;
                     result = true;
                 }
-                process = process2;
+                process = candidate;
                 windowHandle = mainWindowHandle;
-                Log.LogInformation("Student_main", "Student: Previous instance window handle found. ProcessID = " + process2.Id.ToString());
+                Log.LogInformation("Student_main", "Student: Previous instance window handle found. ProcessID = " + candidate.Id.ToString());
                 break;
             }
             return result;

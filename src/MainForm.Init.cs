@@ -82,12 +82,6 @@ namespace StudentApplication
                 if (baudioDeviceMessageBoxShowing == false)
                 {
                     baudioDeviceMessageBoxShowing = true;
-                    string capt = rm.GetString("audioSettingsReloadCaption");
-                    string msg = rm.GetString("audioSettingsReloadQuestion");
-
-                    // The discard keeps only the getter's side effect; the returned value is not
-                    // used.
-                    _ = sM.FileChanged;
                     Logger.LoggerClient.Log.LogInformation("Student_main", "Re-initializing mixer...");
                     // The mixer name matches the one used at startup: readPostfix() followed by
                     // uiData.Postfix. The mixer is rebuilt before the player reopens its devices
@@ -620,8 +614,8 @@ namespace StudentApplication
                 return;
             }
 
-            Logger.LoggerClient.Log.LogInformation(logIdPrefix + "_action", "MainForm openConnectivity server:" + server.ToString());
-            Logger.LoggerClient.Log.LogInformation("Student_main", "Connecting to " + server.ToString());
+            Logger.LoggerClient.Log.LogInformation(logIdPrefix + "_action", "MainForm openConnectivity server:" + server);
+            Logger.LoggerClient.Log.LogInformation("Student_main", "Connecting to " + server);
 
             postfix = readPostfix();
             bool tutorChecked = readTutorSelection();

@@ -195,21 +195,20 @@ namespace StudentApplication
 			// Associations are written only when forced; otherwise the call does nothing.
 			if (forceAssociate)
 			{
-				string location = null;
-				location=GetLocalizedString("STUD_FILE_ASSOCIATIONS_DEFAULT","");
+				string extensions=GetLocalizedString("STUD_FILE_ASSOCIATIONS_DEFAULT","");
 
 				// The dim and maa extensions are added only when this module lacks dimmaaSupport.
 				if (!InThisModule(MainForm.moduleFeatureTypes.dimmaaSupport))
 				{
 					string extra=GetLocalizedString("STUD_FILE_ASSOCIATIONS_DIM_MAA", "*.dim;*.maa");
-					location=location+";"+extra;
+					extensions=extensions+";"+extra;
 				}
 
 				// Nothing is associated without a config object or when the extension list is
 				// empty.
-				if (config!=null && location!=null && location.Length!=0)
+				if (config!=null && extensions!=null && extensions.Length!=0)
 				{
-					config.FileAssociate(location,Brand.Brand.FileAssociateName); 
+					config.FileAssociate(extensions,Brand.Brand.FileAssociateName); 
 				}
 			}
 		}		
@@ -311,9 +310,6 @@ namespace StudentApplication
 
 		void initializePlayer()
 		{
-			NumberFormatInfo nfi = new NumberFormatInfo();
-			nfi.NumberDecimalDigits = 0;
-
 			if (cApi!=null)
 			{
 				cApi.SetUpdatePositionInterval(getUpdatePositionInterval(playerActionType.play));
@@ -402,11 +398,11 @@ namespace StudentApplication
 				// The boxed value must be an int. Any other boxed type throws InvalidCastException
 				// on unboxing.
 				int value = (int)returnValue;
-				Logger.LoggerClient.Log.LogInformation("Student_main", new string[] { "Master volume " + ((int)returnValue).ToString() });
+				Logger.LoggerClient.Log.LogInformation("Student_main", new string[] { "Master volume " + value.ToString() });
 				// The value is widened to long before multiplying because value*100*1000 can pass
 				// the int range. The result is a percentage in thousandths: with a range width of
 				// 1000 and value 500, 500*100000/1000 = 50000, meaning 50%.
-				volumebar1.SetProperty(VolumeBarProperty.VolumePercentage, (long)((long)value*100*1000)/(uiData.VolumeMax-uiData.VolumeMin));
+				volumebar1.SetProperty(VolumeBarProperty.VolumePercentage, ((long)value*100*1000)/(uiData.VolumeMax-uiData.VolumeMin));
 
 				if (config.AdminUser)
 				{
@@ -675,9 +671,8 @@ namespace StudentApplication
 
 					screenTransferWin.SetPictureBoxDocking(true);
 
-					Rectangle desktopRect = new Rectangle();
-					desktopRect = Screen.GetBounds(this);
-					float aspectRatio = (float)desktopRect.Width / (float)desktopRect.Height;
+					Rectangle desktopRect = Screen.GetBounds(this);
+					float aspectRatio = (float)desktopRect.Width / desktopRect.Height;
 					Logger.LoggerClient.Log.LogInformation("Student_main", new string[]{"screenTransferScreenCreate: aspectRatio = " + aspectRatio.ToString()});
 
 					// ScreenWidth 0 means no saved size yet, so the first size is derived from the
@@ -837,9 +832,9 @@ namespace StudentApplication
 					// A setup key without a "vtype" value reads as -1 and counts as Ivona. Any key
 					// whose vtype equals the requested number also matches, and the first match
 					// wins.
-					int voiceType = Convert.ToInt32(setupKey.GetValue("vtype", -1));
+					int voiceType = Convert.ToInt32(setupKey.GetValue("vtype", (int)VoiceVType.MaybeIvona));
 					setupKey.Close();
-					if (vtype == VoiceVType.Ivona && voiceType == -1)
+					if (vtype == VoiceVType.Ivona && voiceType == (int)VoiceVType.MaybeIvona)
 						return true;
 					if ((int)vtype == voiceType)
 						return true;
@@ -1063,7 +1058,7 @@ namespace StudentApplication
 			}
 			if (frmPersonaldataList.ContainsKey((int)message.Type))
 			{
-                PersonalDataWindow frmPersonaldata = (PersonalDataWindow)frmPersonaldataList[(int)message.Type];
+                PersonalDataWindow frmPersonaldata = frmPersonaldataList[(int)message.Type];
                 // The entry is removed before Dispose, so this path never leaves a disposed window
                 // in the list.
                 frmPersonaldataList.Remove((int)message.Type);

@@ -110,7 +110,7 @@ namespace StudentApplication
                             // Only a stored value equal to the string "2" selects stereo; every
                             // other value, or none, shows mono.
                             if ("2".Equals(o)) userChannel = rm.GetString("swStereo");
-                            settingsControlWindow.SetProperty(SettingsWindowPropertyType.SelectedChannel, Convert.ToString(userChannel));
+                            settingsControlWindow.SetProperty(SettingsWindowPropertyType.SelectedChannel, userChannel);
                         }
                     }
                     
@@ -348,22 +348,20 @@ namespace StudentApplication
             try
             {
 
-                RegistryKey resourceKeyPath = null;
-
-                resourceKeyPath = Registry.CurrentUser.OpenSubKey(CMCCommon.CMCCommonDefs.GetSharedComponentsRegistryRoot(),true);
-                if (resourceKeyPath == null)
+                RegistryKey sharedKey = Registry.CurrentUser.OpenSubKey(CMCCommon.CMCCommonDefs.GetSharedComponentsRegistryRoot(),true);
+                if (sharedKey == null)
                 {
-                    resourceKeyPath = Registry.CurrentUser.CreateSubKey(CMCCommon.CMCCommonDefs.GetSharedComponentsRegistryRoot());
+                    sharedKey = Registry.CurrentUser.CreateSubKey(CMCCommon.CMCCommonDefs.GetSharedComponentsRegistryRoot());
                 }
-                resourceKeyPath.SetValue("Culture", culture.ToString());
-                resourceKeyPath.Flush();
-                resourceKeyPath.Close();
+                sharedKey.SetValue("Culture", culture.ToString());
+                sharedKey.Flush();
+                sharedKey.Close();
 
-                resourceKeyPath = Registry.CurrentUser.OpenSubKey(CMCCommon.CMCCommonDefs.GetSharedComponentsRegistryRoot(), true);
-                resourceKeyPath.SetValue("Culture", culture.ToString());
-                resourceKeyPath.Flush();
-                resourceKeyPath.Close();
-                resourceKeyPath = null;
+                sharedKey = Registry.CurrentUser.OpenSubKey(CMCCommon.CMCCommonDefs.GetSharedComponentsRegistryRoot(), true);
+                sharedKey.SetValue("Culture", culture.ToString());
+                sharedKey.Flush();
+                sharedKey.Close();
+                sharedKey = null;
                 
             }
             catch (Exception e)
@@ -480,14 +478,12 @@ namespace StudentApplication
                 if (o is Int32)
                     if ((Int32)o == 0)
                     {
-                        exitFake = false;
-                        return exitFake;
+                        return false;
                     }
                 if (o is String)
                     if (o.ToString().Trim().ToLower() == "false")
                     {
-                        exitFake = false;
-                        return exitFake;
+                        return false;
                     }
             }
             catch { }
