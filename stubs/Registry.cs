@@ -103,8 +103,7 @@ namespace RegistryReader
 
         public int GetPropertyInt(ConfigEntry e)
         {
-            object v = readValue(e);
-            return int.TryParse(Convert.ToString(v), out int i) ? i : Convert.ToInt32(defaults[e] is int d ? d : 0);
+            return int.TryParse(Convert.ToString(readValue(e)), out int i) ? i : (defaults[e] is int d ? d : 0);
         }
 
         public string GetDefaultEntry(StudentRegistryEntry e)

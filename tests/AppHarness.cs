@@ -30,6 +30,18 @@ namespace StudentApplication.Tests
             return form;
         }
 
+        // A silent PCM WAV: mono, 8000 Hz, 16 bits.
+        public static byte[] Wav(int seconds)
+        {
+            var s = new System.IO.MemoryStream();
+            var w = new System.IO.BinaryWriter(s);
+            int size = 16000 * seconds;
+            w.Write("RIFF".ToCharArray()); w.Write(36 + size); w.Write("WAVEfmt ".ToCharArray()); w.Write(16);
+            w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
+            w.Write("data".ToCharArray()); w.Write(size); w.Write(new byte[size]);
+            return s.ToArray();
+        }
+
         public static MainForm Start(params string[] args)
         {
             MainForm form = Create(args);

@@ -132,7 +132,7 @@ namespace StudentApplication.Tests
         }
 
         [Fact]
-        public void CallButtonAndStatusAreaOpenMessageToTutorSendAndCancel()
+        public void ChatButtonAndStatusAreaOpenMessageToTutorSendAndCancel()
         {
             Connect();
             Click(F("ButtonAreaControl1"), "buttonChat");

@@ -27,18 +27,6 @@ namespace StudentApplication.Tests
             return Path.Combine(dir, name);
         }
 
-        // A silent PCM WAV: mono, 8000 Hz, 16 bits.
-        private static byte[] Wav(int seconds)
-        {
-            var s = new MemoryStream();
-            var w = new BinaryWriter(s);
-            int size = 16000 * seconds;
-            w.Write("RIFF".ToCharArray()); w.Write(36 + size); w.Write("WAVEfmt ".ToCharArray()); w.Write(16);
-            w.Write(65537); w.Write(8000); w.Write(16000); w.Write(1048578);
-            w.Write("data".ToCharArray()); w.Write(size); w.Write(new byte[size]);
-            return s.ToArray();
-        }
-
         private static void With(Action<MainForm> body, params string[] args)
         {
             MainForm form = Start(args);

@@ -21,11 +21,7 @@ namespace StudentApplication.Tests
         private string wav(string name)
         {
             string path = Path.Combine(dir, name);
-            using (var w = new BinaryWriter(File.Create(path)))
-            {
-                w.Write("RIFF".ToCharArray()); w.Write(36 + 32000); w.Write("WAVEfmt ".ToCharArray()); w.Write(16); w.Write((short)1); w.Write((short)1);
-                w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16); w.Write("data".ToCharArray()); w.Write(32000); w.Write(new byte[32000]);
-            }
+            File.WriteAllBytes(path, AppHarness.Wav(2));
             return path;
         }
 

@@ -183,14 +183,7 @@ namespace StudentApplication.Tests
         internal static string WavFile(int seconds)
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".wav");
-            using (var w = new BinaryWriter(File.Create(path)))
-            {
-                int data = 8000 * 2 * seconds;
-                w.Write(System.Text.Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + data);
-                w.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt ")); w.Write(16); w.Write((short)1); w.Write((short)1);
-                w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
-                w.Write(System.Text.Encoding.ASCII.GetBytes("data")); w.Write(data); w.Write(new byte[data]);
-            }
+            File.WriteAllBytes(path, AppHarness.Wav(seconds));
             return path;
         }
     }
