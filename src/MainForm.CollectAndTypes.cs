@@ -654,7 +654,7 @@ namespace StudentApplication {
             AudioCD
         }
 
-        private enum moduleFeatureTypes
+        internal enum moduleFeatureTypes
         {
             none = 0,
             nameBookmarks = 1,

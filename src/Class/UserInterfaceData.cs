@@ -1,6 +1,7 @@
 using System.IO;
 using System.Windows.Forms;
 using NCommon;
+using Feature = StudentApplication.MainForm.moduleFeatureTypes;
 
 namespace StudentApplication.Class
 {
@@ -42,7 +43,7 @@ namespace StudentApplication.Class
             Collect
         }
 
-        public const int FeatureCount = 28;
+        public const int FeatureCount = (int)Feature.ImportContent + 1;
 
         public UserInterfaceData()
         {
@@ -53,9 +54,12 @@ namespace StudentApplication.Class
             }
             // The student module: everything but DIM/MAA files, CD and DVD drives,
             // licence input and the study1280 variants.
-            foreach (int feature in new[] { 1, 2, 4, 5, 6, 8, 9, 10, 13, 14, 15, 16, 17, 18, 19, 21, 24, 25, 26, 27 })
+            foreach (Feature feature in new[] { Feature.nameBookmarks, Feature.recap, Feature.MarkToSpeak, Feature.speedControl,
+                Feature.audioGraph, Feature.saveAsMP3, Feature.saveAsWAV, Feature.saveAsWMA, Feature.save, Feature.openVideoFiles,
+                Feature.bookmarkAll, Feature.sideTone, Feature.speak, Feature.balance, Feature.whiteBoard, Feature.openStream,
+                Feature.modeSubtitlesVisible, Feature.modeRecSelectionVisible, Feature.TextToSpeech, Feature.ImportContent })
             {
-                FeatureSystem |= FeatureMapTable[feature];
+                FeatureSystem |= FeatureMapTable[(int)feature];
             }
         }
 
