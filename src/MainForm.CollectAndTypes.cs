@@ -525,7 +525,7 @@ namespace StudentApplication {
         //player callback
         public delegate void EventCallback(object sender, PlayerCallbackEventArgs e);
         //statemanager callback
-        public delegate void StmUserCallback(Object obj, UserInterfaceEvent ewent,
+        public delegate void StmUserCallback(Object obj, UserInterfaceEvent uiEvent,
                 bool bParameter, string sParameter, int iParameter);
         public delegate void StmUserMessageCallback(Object sender, UserInterfaceMessageEventArgs e);
         public delegate void StmAudioEventCallback(Object sender, UserInterfaceAudioEventArgs e);
@@ -826,7 +826,7 @@ namespace StudentApplication {
             }
         }
 
-        private delegate void delegateshowWaitPopup(waitPopupType type);
+        private delegate void delegateShowWaitPopup(waitPopupType type);
         enum CurrentFileUtilUser
         {
             None,

@@ -499,7 +499,7 @@ namespace StudentApplication
         {
             if (InvokeRequired)
             {
-                BeginInvoke(new delegateshowWaitPopup(showWaitPopup), type);
+                BeginInvoke(new delegateShowWaitPopup(showWaitPopup), type);
                 return;
             }
             if (frmWaitPopup == null || frmWaitPopup.IsDisposed)
